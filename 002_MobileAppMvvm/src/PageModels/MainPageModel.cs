@@ -1,0 +1,8 @@
+using FreshMvvm;
+
+namespace MobileAppMvvm.PageModels
+{
+    public class MainPageModel : FreshBasePageModel
+    {
+    }
+}

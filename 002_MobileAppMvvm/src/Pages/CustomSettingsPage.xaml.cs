@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MobileAppMvvm.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CustomSettingsPage : ContentPage
+    {
+        public CustomSettingsPage()
+        {
+            // Builds the label declared in XAML; without it the page stays empty.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using MobileAppMvvm.Pages.UserControls.ViewCells;
+using MobileAppMvvm.ResourceLang;
+using MobileAppMvvm.Services;
+using MobileAppMvvm.ViewModels.Common;
+using MobileAppMvvm.ViewModels.DocumentViewModels;
+using MobileAppMvvm.ViewModels.PagesViewModels;
+using MobileAppMvvm.ViewModels.Rest;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MobileAppMvvm.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DocumentListPage : ContentPage
+    {
+        /// <summary>
+        /// All behaviour comes from XAML bindings to BindingContext, which this constructor leaves
+        /// unassigned.
+        /// </summary>
+        public DocumentListPage()
+        {
+            // Named XAML elements such as SearchInput stay null until this call.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace MobileAppMvvm.Services.Interfaces
+{
+    /// <summary>
+    /// Boolean option switches, each read synchronously on every call.
+    /// </summary>
+    public interface IDataService
+    {
+        bool IsShowDetailsEnabled();
+        bool IsShowVirtualKeyboardEnabled();
+        bool IsSArticlesListVisible();
+        bool IsArticleAddedAtTheTop();
+        bool IsSumArticlesToOnePosition();
+    }
+}

@@ -1,0 +1,31 @@
+using Android.App;
+using Android.Content.Res;
+using Android.Media;
+using MobileAppMvvm.Interfaces;
+
+namespace MobileAppMvvm.Droid.PlatformMethods
+{
+    public class Audio : IAudio
+    {
+        MediaPlayer _mediaPlayer;
+
+        public void PlaySound()
+        {
+            var x = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
+            var ringtone = RingtoneManager.GetRingtone(Application.Context, x);
+            ringtone.Play();
+        }
+
+        public void PlayAudioFile(string fileName)
+        {
+            MediaPlayer player = new MediaPlayer();
+            AssetFileDescriptor fd = Application.Context.Assets.OpenFd(fileName);
+            player.Prepared += (s, e) =>
+            {
+                player.Start();
+            };
+            player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
+            player.Prepare();
+        }
+    }
+}
