@@ -20,9 +20,9 @@ namespace Acr.UserDialogs
         public static void Init(object activity) { }
 
         public void ShowLoading(string title = null)
-            => Device.BeginInvokeOnMainThread(() => MessagingCenter.Send<IUserDialogs, string>(this, ShowLoadingSignalName, title));
+            => Device.BeginInvokeOnMainThread(() => MessagingCenter.Send<object, string>(this, ShowLoadingSignalName, title));
 
         public void HideLoading()
-            => Device.BeginInvokeOnMainThread(() => MessagingCenter.Send<IUserDialogs>(this, HideLoadingSignalName));
+            => Device.BeginInvokeOnMainThread(() => MessagingCenter.Send<object>(this, HideLoadingSignalName));
     }
 }

@@ -1,4 +1,3 @@
-using MobileAppMvvm.Enums;
 using System;
 using System.IO;
 

@@ -548,7 +548,7 @@ namespace MobileAppMvvm.PageModels
             }
         }
 
-        public Command<ArticleViewModel> ShowContextMenu => new Command<ArticleViewModel>(async (art) =>
+        public Command<Article> ShowContextMenu => new Command<Article>(async (art) =>
                 {
                     if (!_appSettings.UseMobilePrinter)
                     {
@@ -558,7 +558,7 @@ namespace MobileAppMvvm.PageModels
                     {
                         // The action sheet is titled with the article Id and offers label printing
                         // only.
-                        var action = await CoreMethods.DisplayActionSheet(art.Id, "Anuluj", null, new string[] { "Drukuj etykietę" });
+                        var action = await CoreMethods.DisplayActionSheet(art.Id.ToString(), "Anuluj", null, new string[] { "Drukuj etykietę" });
 
                         if (action == "Drukuj etykietę")
                         {
@@ -573,11 +573,11 @@ namespace MobileAppMvvm.PageModels
 
                 });
 
-        public Command<ArticleViewModel> PrintLabel
+        public Command<Article> PrintLabel
         {
             get
             {
-                return new Command<ArticleViewModel>(async (art) =>
+                return new Command<Article>(async (art) =>
                 {
                     // A label needs a primary barcode; without one the user is told and nothing is
                     // printed.

@@ -593,7 +593,7 @@ namespace MobileAppMvvm.PageModels
                 // documents, and each one only when its setting allows it.
                 if (_appSettings.ChangeDocumentStatus)
                 {
-                    if (_document.Type == DocumentType.WydanieZewnetrzne)
+                    if (_document.Type == DocumentType.ZK)
                     {
                         if (_appSettings.UPS_CanCompleteZKasWZ)
                         {
@@ -612,7 +612,7 @@ namespace MobileAppMvvm.PageModels
                             CurrentPage.ToolbarItems.Add(sendPA);
                         }
                     }
-                    else if (_document.Type == DocumentType.PrzyjecieZewnetrzne)
+                    else if (_document.Type == DocumentType.ZD)
                     {
                         if (_appSettings.UPS_CanCompleteZDasFZ)
                         {
@@ -915,7 +915,7 @@ namespace MobileAppMvvm.PageModels
                        IsUpdated = stock.Stock != item.Article.Stock;
                        if (IsUpdated)
                        {
-                           await _orderService.UpdateArticleStockInDocument2(_document.Id, item.Article.Symbol, stock.Stock);
+                           await _orderService.UpdateArticleStockInDocument2(_document.Id, item.Article.Symbol, stock.Stock, System.Threading.CancellationToken.None);
                        }
                    }
                }
@@ -943,7 +943,7 @@ namespace MobileAppMvvm.PageModels
                     // Choosing a delivery is offered only for external issue and external receipt
                     // documents. Other types use the plain details popup even when delivery codes
                     // are enabled.
-                    if (_document.Type == DocumentType.WydanieZewnetrzne || _document.Type == DocumentType.PrzyjecieZewnetrzne)
+                    if (_document.Type == DocumentType.ZK || _document.Type == DocumentType.ZD)
                     {
                         IEnumerable<ArticleDeliveryStock> deliveryCodesForArticle = new List<ArticleDeliveryStock>();
                         await Task.Run(async () =>
@@ -1031,7 +1031,7 @@ namespace MobileAppMvvm.PageModels
             {
                 if (_appSettings.CanAddedDeliveryCodeToOrder)
                 {
-                    if (_document.Type == DocumentType.WydanieZewnetrzne || _document.Type == DocumentType.PrzyjecieZewnetrzne)
+                    if (_document.Type == DocumentType.ZK || _document.Type == DocumentType.ZD)
                     {
                         IEnumerable<ArticleDeliveryStock> deliveryCodesForArticle = new List<ArticleDeliveryStock>();
                         await Task.Run(async () =>

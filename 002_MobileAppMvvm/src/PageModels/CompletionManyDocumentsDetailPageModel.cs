@@ -5,10 +5,10 @@ using Acr.UserDialogs;
 using AutoMapper;
 using CommonM.Models;
 using FreshMvvm;
+using MobileAppMvvm.Helpers;
 using MobileAppMvvm.Interfaces;
 using MobileAppMvvm.Models;
 using MobileAppMvvm.Pages.Popups;
-using MobileAppMvvm.Pages.ReadOnly;
 using MobileAppMvvm.Pages.UserControls.Entry;
 using MobileAppMvvm.Services;
 using MobileAppMvvm.Services.Interfaces;
@@ -324,13 +324,13 @@ namespace MobileAppMvvm.PageModels
             CurrentPage.ToolbarItems.Add(item);
             // Sales realisation options appear only when at least one document is an outward
             // order, purchase options only for inward orders; a mixed selection shows both.
-            if (_documents.Any(d => d.Type == DocumentType.OutwardOrder3))
+            if (_documents.Any(d => d.Type == DocumentType.ZK))
             {
                 CurrentPage.ToolbarItems.Add(itemWz);
                 CurrentPage.ToolbarItems.Add(itemFs);
                 CurrentPage.ToolbarItems.Add(itemPa);
             }
-            if (_documents.Any(d => d.Type == DocumentType.InwardOrder3))
+            if (_documents.Any(d => d.Type == DocumentType.ZD))
             {
                 CurrentPage.ToolbarItems.Add(itemFz);
                 CurrentPage.ToolbarItems.Add(itemPz);
@@ -547,7 +547,7 @@ namespace MobileAppMvvm.PageModels
                         // warehouse stock list.
                         IsUpdated = currentDocArticle.Stock != item.Article.Stock;
                         if (IsUpdated)
-                            await _orderService.UpdateArticleStockInDocument2(item.DocumentId, item.Article.Symbol, currentDocArticle.Stock);
+                            await _orderService.UpdateArticleStockInDocument2(item.DocumentId, item.Article.Symbol, currentDocArticle.Stock, System.Threading.CancellationToken.None);
                     }        
                 }     
             }

@@ -306,8 +306,7 @@ namespace MobileAppMvvm.PageModels
             // before scanning.
             if (_appSettings.ProxyType == "BaselinkerProxy")
             {
-                if (_document.Type == DocumentType.ZD ||
-                    _document.Type == DocumentType.SD)
+                if (_document.Type == DocumentType.ZD || _document.Type == DocumentType.ZK)
                 {
                     var dok = await _documentService.GetDocumentDetails(_document.Id);
                     if (dok.WarehouseOut == null)
@@ -481,7 +480,7 @@ namespace MobileAppMvvm.PageModels
 
                 if (_appSettings.UseUoMSale)
                 {
-                    if (_document.Type == DocumentType.WZ || _document.Type == DocumentType.RW || _document.Type == DocumentType.SD || _document.Type == DocumentType.MM)
+                    if (_document.Type == DocumentType.WZ || _document.Type == DocumentType.RW || _document.Type == DocumentType.ZK || _document.Type == DocumentType.MM)
                     {
                         article.UnitOfMeasure = article.UnitOfMeasureSale;
                         article.Stock = article.Stock / article.UoMSalePrec;
@@ -812,8 +811,8 @@ namespace MobileAppMvvm.PageModels
                     // reloads only after both calls.
                     if (docItem.Article.Location != location.DeliveryCode && location != null)
                     {
-                        await _articleService.UpdateArticleLocation(docItem.Article.Symbol, location.DeliveryCode);
-                        await _documentService.ChangeDocumentItemLocation(docItem.Id, location.DeliveryCode);
+                        await _articleService.UpdateArticleLocation(docItem.Article.Symbol, location.DeliveryCode, System.Threading.CancellationToken.None);
+                        await _documentService.ChangeDocumentItemLocation(docItem.Id, location.DeliveryCode, System.Threading.CancellationToken.None);
                         await LoadItems();
                     }
 
@@ -844,7 +843,7 @@ namespace MobileAppMvvm.PageModels
                 try
                 {
                     string description = val;
-                    await _documentService.ChangeDocumentItemDescription(docItem.Id, description);
+                    await _documentService.ChangeDocumentItemDescription(docItem.Id, description, System.Threading.CancellationToken.None);
                     await LoadItems();
 
                 }
@@ -1022,7 +1021,7 @@ namespace MobileAppMvvm.PageModels
                     {
                         IsUpdated = newItem.Stock != item.Article.Stock;
                         if (IsUpdated)
-                            await _documentService.UpdateArticleStockInDocument2(item.Id, newItem.Stock);
+                            await _documentService.UpdateArticleStockInDocument2(item.Id, newItem.Stock, System.Threading.CancellationToken.None);
                     }
                 }
             }
@@ -1109,7 +1108,7 @@ namespace MobileAppMvvm.PageModels
 
                     if (_appSettings.UseUoMSale)
                     {
-                        if (_document.Type == DocumentType.WZ || _document.Type == DocumentType.RW || _document.Type == DocumentType.SD || _document.Type == DocumentType.MM)
+                        if (_document.Type == DocumentType.WZ || _document.Type == DocumentType.RW || _document.Type == DocumentType.ZK || _document.Type == DocumentType.MM)
                         {
                             article.UnitOfMeasure = article.UnitOfMeasureSale;
                             article.Stock = article.Stock / article.UoMSalePrec;
@@ -1130,7 +1129,7 @@ namespace MobileAppMvvm.PageModels
 
                     if (_appSettings.UseUoMSale)
                     {
-                        if (_document.Type == DocumentType.WZ || _document.Type == DocumentType.RW || _document.Type == DocumentType.SD || _document.Type == DocumentType.MM)
+                        if (_document.Type == DocumentType.WZ || _document.Type == DocumentType.RW || _document.Type == DocumentType.ZK || _document.Type == DocumentType.MM)
                         {
                             article.UnitOfMeasure = article.UnitOfMeasureSale;
                             article.Stock = article.Stock / article.UoMSalePrec;
@@ -1166,7 +1165,7 @@ namespace MobileAppMvvm.PageModels
             // and outgoing. The method returns early so the two-warehouse popup is not shown.
             if (_appSettings.ProxyType == "BaselinkerProxy")
             {
-                if (_document.Type == DocumentType.ZD || _document.Type == DocumentType.SD)
+                if (_document.Type == DocumentType.ZD || _document.Type == DocumentType.ZK)
                 {
                     var warehouseList = _clientService.GetInventoryWarehouses();
                     foreach (var warehouse in warehouseList)

@@ -4,10 +4,8 @@ using MobileAppMvvm.Services.Interfaces;
 using MobileAppMvvm.Helpers;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using Xamarin.Forms;
 using FreshMvvm;
-using MobileAppMvvm.Exceptions;
 using System.Net;
 
 using System.Collections.ObjectModel;

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using MobileAppMvvm.Exceptions;
 using MobileAppMvvm.Helpers;
 using MobileAppMvvm.Interfaces;
 using MobileAppMvvm.Models;
@@ -99,7 +98,7 @@ namespace MobileAppMvvm.PageModels
                     string currentProxyType = _clientService.GetProxyType();
                     // Blidos is matched through its enum name and Baselinker by a literal string.
                     // Any other proxy type, including an unrecognised one, enables the options.
-                    if (currentProxyType == ProxyTypeEnum.BlidosProxy.ToString() || currentProxyType == "BaselinkerProxy")
+                    if (currentProxyType == "BlidosProxy" || currentProxyType == "BaselinkerProxy")
                     {
                         isEnableForNexo = false;
                     }

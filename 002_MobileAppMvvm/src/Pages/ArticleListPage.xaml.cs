@@ -1,17 +1,10 @@
-using MobileAppMvvm.Common;
-using MobileAppMvvm.Common.Interfaces;
-using MobileAppMvvm.DbRepository.Repo;
-using MobileAppMvvm.Exceptions;
 using MobileAppMvvm.Models;
 using MobileAppMvvm.Pages.UserControls.ViewCells;
 using MobileAppMvvm.Services;
-using MobileAppMvvm.Services.ArticlePhotoService;
-using MobileAppMvvm.Services.Article;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using MobileAppMvvm.Views;
 
 namespace MobileAppMvvm.Pages
 {

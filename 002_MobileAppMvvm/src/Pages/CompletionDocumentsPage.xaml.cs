@@ -2,7 +2,6 @@ using CommonM.Models;
 using MobileAppMvvm.Helpers;
 using MobileAppMvvm.Pages.UserControls.BigButton;
 using MobileAppMvvm.Services.Interfaces;
-using MobileAppMvvm.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

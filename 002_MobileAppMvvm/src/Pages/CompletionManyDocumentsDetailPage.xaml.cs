@@ -1,6 +1,3 @@
-using MobileAppMvvm.Pages.UserControls.Popups;
-using MobileAppMvvm.Repositories.Interfaces;
-using MobileAppMvvm.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

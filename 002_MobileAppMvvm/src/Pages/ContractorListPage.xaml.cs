@@ -1,8 +1,5 @@
-using MobileAppMvvm.Models.Dto;
-using MobileAppMvvm.Pages.Base;
 using MobileAppMvvm.PageModels;
 using MobileAppMvvm.ViewModel;
-using Plugin.InputKit.Shared.Helpers;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Xamarin.Forms;

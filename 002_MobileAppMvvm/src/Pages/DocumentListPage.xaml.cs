@@ -1,10 +1,5 @@
 using MobileAppMvvm.Pages.UserControls.ViewCells;
-using MobileAppMvvm.ResourceLang;
 using MobileAppMvvm.Services;
-using MobileAppMvvm.ViewModels.Common;
-using MobileAppMvvm.ViewModels.DocumentViewModels;
-using MobileAppMvvm.ViewModels.PagesViewModels;
-using MobileAppMvvm.ViewModels.Rest;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Xamarin.Forms;

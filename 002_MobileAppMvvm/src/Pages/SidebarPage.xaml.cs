@@ -1,4 +1,3 @@
-using MobileAppMvvm.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -2,6 +2,7 @@ using Android.App;
 using Android.Widget;
 using MobileAppMvvm.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileAppMvvm.Droid.PlatformMethods.AndroidToast))]
 namespace MobileAppMvvm.Droid.PlatformMethods
 {
     public class AndroidToast : IMessage

@@ -1,6 +1,7 @@
 using MobileAppMvvm.Droid.PlatformMethods;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileAppMvvm.Droid.PlatformMethods.AppVersion))]
 namespace MobileAppMvvm.Droid.PlatformMethods
 {
     using Application = Android.App.Application;

@@ -3,6 +3,7 @@ using Android.Content.Res;
 using Android.Media;
 using MobileAppMvvm.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileAppMvvm.Droid.PlatformMethods.Audio))]
 namespace MobileAppMvvm.Droid.PlatformMethods
 {
     public class Audio : IAudio

@@ -1,22 +1,17 @@
 using Android.OS;
 using Java.Security;
 using System.Text;
-using static Java.Util.Jar.Attributes;
 using System.Text;
-using static Android.Provider.MediaStore.Audio;
-using MobileAppMvvm.Interfaces.Message;
 using MobileAppMvvm.Droid.PlatformMethods;
 using MobileAppMvvm.Services.Concrete;
 using System.Linq;
-using static Android.Provider.MediaStore;
-using static Android.Provider.Contacts;
 using Plugin.DeviceInfo;
 using Java.Util;
-using static Android.Renderscripts.ScriptGroup;
-using static Android.Provider.Telephony.Threads;
 using Android.Util;
 using Javax.Crypto.Spec;
+using System.Security.Cryptography;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MobileAppMvvm.Droid.PlatformMethods.LicenseChecker))]
 namespace MobileAppMvvm.Droid.PlatformMethods
 {
     public class LicenseChecker : MobileAppMvvm.Interfaces.ILicenseChecker

@@ -58,7 +58,7 @@ namespace MobileAppMvvm.Pages.Popups
             {
                 // Both unit blocks can apply when both flags are set, but the two document type
                 // lists do not overlap, so at most one conversion runs.
-                if (docType == DocumentType.DocumentReceivedArticle || docType == DocumentType.DocumentInternal || docType == DocumentType.PaW)
+                if (docType == DocumentType.PZ || docType == DocumentType.PZV || docType == DocumentType.PW || docType == DocumentType.ZD)
                 {
                     article.UnitOfMeasure = article.UnitOfMeasurePurchase;
                     // Stock is divided so it reads in the purchase unit; the Article passed in is
@@ -69,7 +69,7 @@ namespace MobileAppMvvm.Pages.Popups
 
             if (canUseMoUSale)
             {
-                if (docType == DocumentType.DocumentIssuedArticle || docType == DocumentType.SaW || docType == DocumentType.DocumentOrder || docType == DocumentType.DocumentPurchaseOrder)
+                if (docType == DocumentType.WZ || docType == DocumentType.WZV || docType == DocumentType.RW || docType == DocumentType.MM || docType == DocumentType.ZK)
                 {
                     article.UnitOfMeasure = article.UnitOfMeasureSale;
                     article.Stock = article.Stock / article.UoMSalePrec;

@@ -141,7 +141,7 @@ namespace MobileAppMvvm.Pages.Popups
 
             if (canUseMoUPurchase)
             {
-                if (docType == DocumentType.PurchaseDocument || docType == DocumentType.PurchaseOrder || docType == DocumentType.PurchaseReleaseDocument)
+                if (docType == DocumentType.PZ || docType == DocumentType.PZV || docType == DocumentType.PW || docType == DocumentType.ZD)
                 {
                     article.UnitOfMeasure = article.UnitOfMeasurePurchase;
                     // Stock is shown in the purchase unit. For example, 24 base units with
@@ -151,7 +151,7 @@ namespace MobileAppMvvm.Pages.Popups
             }
             if (canUseMoUSale)
             {
-                if (docType == DocumentType.SaleDocument || docType == DocumentType.SaleOrder || docType == DocumentType.SaleReleaseDocument || docType == DocumentType.SaleReversalDocument)
+                if (docType == DocumentType.WZ || docType == DocumentType.WZV || docType == DocumentType.RW || docType == DocumentType.MM || docType == DocumentType.ZK)
                 {
                     article.UnitOfMeasure = article.UnitOfMeasureSale;
                     // Same conversion as above, using the sale unit and its precision.
@@ -170,8 +170,7 @@ namespace MobileAppMvvm.Pages.Popups
             // by hand.
             if (proxyType == "SubiektProxy" || proxyType == "NexoProxy" || proxyType == "NavireoProxy")
             {
-                if (docType == DocumentType.SaleDocument || docType == DocumentType.SaleOrder || docType == DocumentType.SaleReversalDocument || docType == DocumentType.SaleReleaseDocument
-                    || docType == DocumentType.InternalDocument)
+                if (docType == DocumentType.WZ || docType == DocumentType.WZV || docType == DocumentType.RW || docType == DocumentType.MM || docType == DocumentType.ZK)
                     DeliveryCodeButton.IsVisible = true;
                 else
                     DeliveryCodeButton.IsVisible = false;
@@ -189,7 +188,7 @@ namespace MobileAppMvvm.Pages.Popups
 
                 // On sale or internal documents with SetMAXDeliveryInNewDoc set, the quantity is
                 // prefilled with everything still available in the chosen batch.
-                if ((_documentType == DocumentType.SaleDocument || _documentType == DocumentType.SaleOrder || _documentType == DocumentType.SaleReversalDocument || _documentType == DocumentType.SaleReleaseDocument || _documentType == DocumentType.InternalDocument) 
+                if ((_documentType == DocumentType.WZ || _documentType == DocumentType.WZV || _documentType == DocumentType.RW || _documentType == DocumentType.MM || _documentType == DocumentType.ZK) 
                     && _SetMAXDeliveryInNewDoc)
                     QuantityInput.Text = ADSCHeck.AvailableDeliveryStock.ToString();
 
@@ -305,7 +304,7 @@ namespace MobileAppMvvm.Pages.Popups
                     }
                     ADSCHeck = val;
 
-                    if (_documentType == DocumentType.SaleDocument || _documentType == DocumentType.SaleOrder || _documentType == DocumentType.SaleReleaseDocument || _documentType == DocumentType.SaleReversalDocument || _documentType == DocumentType.InternalDocument)
+                    if (_documentType == DocumentType.WZ || _documentType == DocumentType.WZV || _documentType == DocumentType.RW || _documentType == DocumentType.MM || _documentType == DocumentType.ZK)
                         if (_SetMAXDeliveryInNewDoc)
                             QuantityInput.Text = ADSCHeck.AvailableDeliveryStock.ToString();
                 }

@@ -1,7 +1,7 @@
 using MobileAppMvvm.Helpers;
 using MobileAppMvvm.Interfaces;
 using MobileAppMvvm.Services.Concrete;
-using MobileAppMvvm.Validators.LicenseValidator;
+using MobileAppMvvm.Validators;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System;

@@ -73,8 +73,7 @@ namespace MobileAppMvvm.Pages.Popups
             // type the button keeps whatever visibility the XAML gives it.
             if (proxyType == "SubiektProxy" || proxyType == "NexoProxy" || proxyType == "NavireoProxy")
             {
-                if (documentType == DocumentType.PurchasePz || documentType == DocumentType.PurchaseMp ||
-                    documentType == DocumentType.SalesPw || documentType == DocumentType.RestoSpecificStuff)
+                if (documentType == DocumentType.PZ || documentType == DocumentType.PZV || documentType == DocumentType.PW || documentType == DocumentType.ZD)
                 {
                     DeliveryCodeButton.IsVisible = true;
                 }

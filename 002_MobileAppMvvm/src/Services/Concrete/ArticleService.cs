@@ -466,10 +466,7 @@ namespace MobileAppMvvm.Services.Concrete
             // must already be loaded into the context.
             if (_appSettings.CheckInRealTimeSerialCodeAndSerialQuantity && _appSettings.CanAddedDeliveryCode && DeliveryCode != null && !string.IsNullOrEmpty(DeliveryCode.DeliveryCode))
             {
-                if (localNoteContext.Type == DocumentType.IncomeDocument
-                    || localNoteContext.Type == DocumentType.ProductionDocument
-                    || localNoteContext.Type == DocumentType.PurchaseDocument
-                    || localNoteContext.Type == DocumentType.ReverseDocument)
+                if (localNoteContext.Type == DocumentType.PZ || localNoteContext.Type == DocumentType.PZV || localNoteContext.Type == DocumentType.PW || localNoteContext.Type == DocumentType.ZD)
                 {
                     _clientService.CheckSerialNumberAndSerialQuantity(article.Symbol, quantity, DeliveryCode.DeliveryCode, _appSettings.MagName);
                 }

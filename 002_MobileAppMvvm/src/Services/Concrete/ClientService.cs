@@ -154,9 +154,9 @@ namespace MobileAppMvvm.Services.Concrete
             settings.Read();
             IService client = sender.GetClient();
             string id = DependencyService.Get<ILicenseChecker>().GetDeviceId();
-            if (document.Type == DocumentType.PW_PRZ_ZEW)
+            if (document.Type == DocumentType.MM)
                 return client.createDocument(document, sender.GetDocumentTypes(), document.WarehouseIn, document.WarehouseOut, RealizeAs, loginData, true, sender._appSettings.CanAddedDeliveryCode, sender._appSettings.SeveCompletationState, sender._appSettings.AddCompletedDateTime, sender._appSettings.AddCompletedUser, sender._appSettings.DownloadDocumentFC, sender._appSettings.DownloadDocumentNC, sender._appSettings.AddZeroPositionInRealiseFromZkZD, id, sender._appSettings.CanAddedDeliveryCodeToOrder, sender._appSettings.UseUoMSale, sender._appSettings.UseUoMPurchase, sender._appSettings.BranchName, sender._appSettings.NotSaveDocIfSerialCodeNotFoundOrToLittelQuantityOnDelivery);
-            return document.Type == DocumentType.ZK_ZAM || document.Type == DocumentType.ZD_ZAP ? client.createDocument(document, sender.GetDocumentTypes(), document.WarehouseIn, document.WarehouseOut, RealizeAs, loginData, sender._appSettings.ChangeDocumentStatus, sender._appSettings.CanAddedDeliveryCode, sender._appSettings.SeveCompletationState, sender._appSettings.AddCompletedDateTime, sender._appSettings.AddCompletedUser, sender._appSettings.DownloadDocumentFC, sender._appSettings.DownloadDocumentNC, sender._appSettings.AddZeroPositionInRealiseFromZkZD, id, sender._appSettings.CanAddedDeliveryCodeToOrder, sender._appSettings.UseUoMSale, sender._appSettings.UseUoMPurchase, sender._appSettings.BranchName, sender._appSettings.NotSaveDocIfSerialCodeNotFoundOrToLittelQuantityOnDelivery) : client.createDocument(document, sender.GetDocumentTypes(), sett.MagName, document.WarehouseOut, RealizeAs, loginData, true, sender._appSettings.CanAddedDeliveryCode, sender._appSettings.SeveCompletationState, sender._appSettings.AddCompletedDateTime, sender._appSettings.AddCompletedUser, sender._appSettings.DownloadDocumentFC, sender._appSettings.DownloadDocumentNC, sender._appSettings.AddZeroPositionInRealiseFromZkZD, id, sender._appSettings.CanAddedDeliveryCodeToOrder, sender._appSettings.UseUoMSale, sender._appSettings.UseUoMPurchase, sender._appSettings.BranchName, sender._appSettings.NotSaveDocIfSerialCodeNotFoundOrToLittelQuantityOnDelivery);
+            return document.Type == DocumentType.ZK || document.Type == DocumentType.ZD ? client.createDocument(document, sender.GetDocumentTypes(), document.WarehouseIn, document.WarehouseOut, RealizeAs, loginData, sender._appSettings.ChangeDocumentStatus, sender._appSettings.CanAddedDeliveryCode, sender._appSettings.SeveCompletationState, sender._appSettings.AddCompletedDateTime, sender._appSettings.AddCompletedUser, sender._appSettings.DownloadDocumentFC, sender._appSettings.DownloadDocumentNC, sender._appSettings.AddZeroPositionInRealiseFromZkZD, id, sender._appSettings.CanAddedDeliveryCodeToOrder, sender._appSettings.UseUoMSale, sender._appSettings.UseUoMPurchase, sender._appSettings.BranchName, sender._appSettings.NotSaveDocIfSerialCodeNotFoundOrToLittelQuantityOnDelivery) : client.createDocument(document, sender.GetDocumentTypes(), sett.MagName, document.WarehouseOut, RealizeAs, loginData, true, sender._appSettings.CanAddedDeliveryCode, sender._appSettings.SeveCompletationState, sender._appSettings.AddCompletedDateTime, sender._appSettings.AddCompletedUser, sender._appSettings.DownloadDocumentFC, sender._appSettings.DownloadDocumentNC, sender._appSettings.AddZeroPositionInRealiseFromZkZD, id, sender._appSettings.CanAddedDeliveryCodeToOrder, sender._appSettings.UseUoMSale, sender._appSettings.UseUoMPurchase, sender._appSettings.BranchName, sender._appSettings.NotSaveDocIfSerialCodeNotFoundOrToLittelQuantityOnDelivery);
         }
 
         public async Task<string> AddUserLockedDocument(
@@ -214,23 +214,23 @@ namespace MobileAppMvvm.Services.Concrete
         {
             System.Collections.Generic.List<DocumentType> documentTypes = new System.Collections.Generic.List<DocumentType>();
             if (this._appSettings.SynchronizeZD)
-                documentTypes.Add(DocumentType.ZD_ZAP);
+                documentTypes.Add(DocumentType.ZD);
             if (this._appSettings.SynchronizeZK)
-                documentTypes.Add(DocumentType.ZK_ZAM);
+                documentTypes.Add(DocumentType.ZK);
             if (this._appSettings.SynchronizeWZ_K)
-                documentTypes.Add(DocumentType.WZ_K_KOR);
+                documentTypes.Add(DocumentType.WZ_K);
             if (this._appSettings.SynchronizePZ_K)
-                documentTypes.Add(DocumentType.PZ_K_KOR);
+                documentTypes.Add(DocumentType.PZ_K);
             if (this._appSettings.SynchronizePA_K)
-                documentTypes.Add(DocumentType.PA_K_KOR);
+                documentTypes.Add(DocumentType.PA_K);
             if (this._appSettings.SynchronizeFS_K)
-                documentTypes.Add(DocumentType.FS_K_KOR);
+                documentTypes.Add(DocumentType.FS_K);
             if (this._appSettings.SynchronizeFZ_K)
-                documentTypes.Add(DocumentType.FZ_K_KOR);
+                documentTypes.Add(DocumentType.FZ_K);
             if (this._appSettings.SynchronizeMW_K)
-                documentTypes.Add(DocumentType.M_K_KOR);
+                documentTypes.Add(DocumentType.MW_K);
             if (this._appSettings.SynchronizeRW_K)
-                documentTypes.Add(DocumentType.RW_K_KOR);
+                documentTypes.Add(DocumentType.RW_K);
             return documentTypes;
         }
 
