@@ -34,7 +34,7 @@ namespace Android.OS
                 }
                 catch (Exception exception)
                 {
-                    Console.WriteLine("unhandled exception on the main thread: " + exception);
+                    Xamarin.Forms.Platform.Android.Screen.Print("unhandled exception on the main thread: " + exception);
                 }
             }
         }

@@ -136,15 +136,29 @@ namespace Xamarin.Forms.Platform.Android
 
         private static string Describe(Page page) => string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title + " (" + page.GetType().Name + ")";
 
+        private static readonly System.Reflection.PropertyInfo PlatformEnabled =
+            typeof(VisualElement).GetProperty("IsPlatformEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+
+        /// <summary>What a renderer does when it takes a page: the page may now show its alerts.</summary>
+        public static void Render(Page page)
+        {
+            if (page != null && !(bool)PlatformEnabled.GetValue(page))
+                PlatformEnabled.SetValue(page, true);
+        }
+
         private static void Appear(Page page)
         {
+            Render(page);
             Watch(page);
             if (page is MasterDetailPage masterDetail)
             {
+                Render(masterDetail.Master);
                 masterDetail.Master.SendAppearing();
                 Appear(masterDetail.Detail);
                 return;
             }
+            if (page is NavigationPage navigation)
+                Render(navigation.CurrentPage);
             page.SendAppearing();
             Print("page shown: " + Describe(Visible(page)));
         }
@@ -175,6 +189,7 @@ namespace Xamarin.Forms.Platform.Android
                 var stack = navigation.Navigation.NavigationStack;
                 if (stack.Count > 1)
                     stack[stack.Count - 2].SendDisappearing();
+                Render(e.Page);
                 e.Page.SendAppearing();
                 Print("page shown: " + Describe(e.Page));
             };

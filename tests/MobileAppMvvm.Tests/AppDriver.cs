@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Input;
 using AndroidHost;
@@ -22,12 +24,79 @@ namespace MobileAppMvvm.Tests
 
         public string Files => Path.Combine(Sandbox, "files");
 
+        private static IDisposable _fourMagHost, _webHost;
+
         private int _firstLine;
 
+        public FourMagServer.FourMagService Server { get; }
+        public WebServices.WebServicesHost Web { get; }
+        public int ServerPort { get; }
+
+        /// <summary>Fresh server stand-ins on free loopback ports, then the app.</summary>
         public AppDriver()
         {
+            _fourMagHost?.Dispose();
+            _webHost?.Dispose();
+            ServerPort = FreePort();
+            var servers = Path.Combine(AppContext.BaseDirectory, "servers");
+            if (Directory.Exists(servers))
+                Directory.Delete(servers, true);
+            var fourMag = FourMagServer.Program.Start(ServerPort, Path.Combine(servers, "fourmag"));
+            _fourMagHost = fourMag.Host;
+            Server = fourMag.Service;
+            var webPort = FreePort();
+            Web = new WebServices.WebServicesHost(webPort, Path.Combine(servers, "web"));
+            Web.Start();
+            _webHost = Web;
+            Environment.SetEnvironmentVariable("MOBILEAPP_REST_URL", $"http://127.0.0.1:{webPort}/");
+
             _firstLine = Screen.Lines.Count;
             Host.Start(Sandbox);
+        }
+
+        /// <summary>Points the app at the server stand-in on the Server settings page of the login page.</summary>
+        public void PointAtServer(int port)
+        {
+            Execute(PageModel<PageModels.LoginPageModel>().ServerSettings);
+            var page = PageModel<PageModels.ServerSettingsPageModel>();
+            Run(() =>
+            {
+                page.Settings.InternalServerAddress = "127.0.0.1";
+                page.Settings.ExternalServerAddress = "127.0.0.1";
+                page.Settings.ServerPort = port;
+                page.Settings.Timeout = 5;
+            });
+            Execute(page.SaveSettings);
+            Answer("Zapisano", "Ok");
+            PageModel<PageModels.LoginPageModel>();
+        }
+
+        public void TypeLogin(string user, string password)
+        {
+            var page = PageModel<PageModels.LoginPageModel>();
+            Run(() =>
+            {
+                page.Username = user;
+                page.Password = password;
+            });
+            Execute(page.Login);
+        }
+
+        /// <summary>Points the app at the server and logs in as jan; the Start page opens.</summary>
+        public PageModels.StartPageModel LogIn()
+        {
+            PointAtServer(ServerPort);
+            TypeLogin("jan", "tajne1");
+            return PageModel<PageModels.StartPageModel>();
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public void Run(Action action) => Host.Run(action);
