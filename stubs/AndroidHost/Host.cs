@@ -67,6 +67,8 @@ namespace AndroidHost
 
         public static T Run<T>(Func<T> function)
         {
+            if (Looper.MainLooper.IsCurrentThread)
+                return function();
             var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
             Looper.MainLooper.Post(() =>
             {

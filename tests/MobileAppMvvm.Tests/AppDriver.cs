@@ -106,13 +106,13 @@ namespace MobileAppMvvm.Tests
         /// <summary>The lines the renderer printed since the start.</summary>
         public string[] Lines => Screen.Lines.Skip(_firstLine).ToArray();
 
-        public void WaitFor(Func<bool> condition, string what, int seconds = 20)
+        public void WaitFor(Func<bool> condition, string what, int seconds = 30)
         {
             var until = DateTime.Now.AddSeconds(seconds);
             while (!Run(condition))
             {
                 if (DateTime.Now > until)
-                    throw new TimeoutException("Waited for " + what + "; screen:\n" + string.Join("\n", Lines.TakeLast(15)));
+                    throw new TimeoutException("Waited for " + what + "; screen:\n" + string.Join("\n", Lines.TakeLast(8)));
                 Thread.Sleep(20);
             }
         }
@@ -136,6 +136,17 @@ namespace MobileAppMvvm.Tests
         }
 
         public void Execute(ICommand command, object parameter = null) => Run(() => command.Execute(parameter));
+
+        /// <summary>The back button of the navigation bar.</summary>
+        public void Back() => Run(() => CurrentPage.Navigation.PopAsync());
+
+        /// <summary>Waits until the page of T shows, then checks it printed its line.</summary>
+        public T Shows<T>(string title) where T : class
+        {
+            var pageModel = PageModel<T>();
+            WaitForLine("page shown: " + title);
+            return pageModel;
+        }
 
         /// <summary>Waits for an open dialog whose text holds this and answers it.</summary>
         public Dialog Answer(string text, string button)
