@@ -137,6 +137,23 @@ namespace MobileAppMvvm.Tests
 
         public void Execute(ICommand command, object parameter = null) => Run(() => command.Execute(parameter));
 
+        /// <summary>Waits until the top popup is a T.</summary>
+        public T Popup<T>() where T : Rg.Plugins.Popup.Pages.PopupPage
+        {
+            WaitFor(() => Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.LastOrDefault() is T, "the popup " + typeof(T).Name);
+            return (T)Run(() => Rg.Plugins.Popup.Services.PopupNavigation.PopupStack.Last());
+        }
+
+        public static System.Collections.Generic.IEnumerable<Element> Descendants(Element element)
+            => ((IElementController)element).LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
+
+        /// <summary>Taps the button with this text on the page or popup.</summary>
+        public void Click(Element page, string text)
+            => Run(() => ((IButtonController)Descendants(page).OfType<Button>().Single(b => b.Text == text)).SendClicked());
+
+        /// <summary>Types into the named entry or editor.</summary>
+        public void Type(Element page, string name, string text) => Run(() => page.FindByName<InputView>(name).Text = text);
+
         /// <summary>The back button of the navigation bar.</summary>
         public void Back() => Run(() => CurrentPage.Navigation.PopAsync());
 
