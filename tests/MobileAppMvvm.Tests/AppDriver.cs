@@ -90,6 +90,29 @@ namespace MobileAppMvvm.Tests
             return PageModel<PageModels.StartPageModel>();
         }
 
+        /// <summary>Opens an item of the side menu.</summary>
+        public void OpenFromSidebar(string item)
+        {
+            var sidebar = Run(() => (PageModels.SidebarPageModel)((MasterDetailPage)Application.Current.MainPage).Master.BindingContext);
+            Execute(sidebar.NavigatePage, sidebar.Pages.Single(p => p.Text == item));
+        }
+
+        /// <summary>Changes and saves the synchronisation settings (Ustawienia -> Synchronizacja).</summary>
+        public void ChangeSyncSettings(Action<PageModels.SynchronizationSettingsPageModel> change)
+        {
+            var line = Lines.Length;
+            OpenFromSidebar("Ustawienia");
+            Execute(Shows<PageModels.SettingsPageModel>("Ustawienia").ShowSynchronizationSettings);
+            var page = PageModel<PageModels.SynchronizationSettingsPageModel>();
+            WaitFor(() => Lines.Skip(line).Contains("loading hidden"), "the settings loaded");
+            Run(() => change(page));
+            Execute(page.SaveSettings);
+            Answer("Zapisano", "Ok");
+            PageModel<PageModels.SettingsPageModel>();
+        }
+
+        public void StopServer() => _fourMagHost.Dispose();
+
         public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -112,7 +135,7 @@ namespace MobileAppMvvm.Tests
             while (!Run(condition))
             {
                 if (DateTime.Now > until)
-                    throw new TimeoutException("Waited for " + what + "; screen:\n" + string.Join("\n", Lines.TakeLast(8)));
+                    throw new TimeoutException("Waited for " + what + "; screen:\n" + string.Join("\n", Lines.TakeLast(4)));
                 Thread.Sleep(20);
             }
         }

@@ -10,16 +10,10 @@ namespace MobileAppMvvm.Tests
 {
     public class LicenceTests
     {
-        private static void OpenFromSidebar(AppDriver app, string item)
-        {
-            var sidebar = app.Run(() => (SidebarPageModel)((MasterDetailPage)Application.Current.MainPage).Master.BindingContext);
-            app.Execute(sidebar.NavigatePage, sidebar.Pages.Single(p => p.Text == item));
-        }
-
         private static LicensePageModel OpenLicencePage(AppDriver app)
         {
             app.LogIn();
-            OpenFromSidebar(app, "Licencja");
+            app.OpenFromSidebar("Licencja");
             return app.Shows<LicensePageModel>("Licencja");
         }
 
@@ -93,7 +87,7 @@ namespace MobileAppMvvm.Tests
         {
             var app = new AppDriver();
             app.LogIn();
-            OpenFromSidebar(app, "Pomoc");
+            app.OpenFromSidebar("Pomoc");
             var help = app.Shows<SupportPageModel>("Pomoc");
             var forms = new[] { ("Zgłaszam błąd", "error"), ("Zgłaszam uwagę", "message"), ("Proszę o wsparcie", "support"), ("Proszę o wersję aplikacji", "version") };
 
@@ -127,7 +121,7 @@ namespace MobileAppMvvm.Tests
         {
             var app = new AppDriver();
             app.LogIn();
-            OpenFromSidebar(app, "Informacje");
+            app.OpenFromSidebar("Informacje");
             var news = app.Shows<PostListPageModel>("Informacje");
 
             app.WaitFor(() => news.Posts != null, "the posts");
