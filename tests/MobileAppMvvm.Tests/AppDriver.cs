@@ -111,7 +111,43 @@ namespace MobileAppMvvm.Tests
             PageModel<PageModels.SettingsPageModel>();
         }
 
+        /// <summary>Synchronises articles and contractors from the Synchronisation page, then goes back.</summary>
+        public void SyncArticlesAndContractors()
+        {
+            OpenFromSidebar("Synchronizacja");
+            var page = Shows<PageModels.SynchronizationPageModel>("Synchronizacja");
+            foreach (var command in new[] { page.ArticlesClicked, page.ContractorsClicked })
+            {
+                var line = Lines.Length;
+                Execute(command);
+                WaitFor(() => Lines.Skip(line).Any(l => l.Contains("Synchronizacja zakończona")), "the end of the synchronisation");
+                Answer("Synchronizacja zakończona", "Ok");
+                WaitFor(() => page.IsButtonEnabled, "the buttons enabled again");
+            }
+            Back();
+        }
+
+        /// <summary>Logs in, synchronises and opens the list of own documents of the type.</summary>
+        public PageModels.DocumentListPageModel OpenDocumentList(CommonM.Models.DocumentType type, Action beforeList = null)
+        {
+            var start = LogIn();
+            SyncArticlesAndContractors();
+            beforeList?.Invoke();
+            Execute(start.ShowDocuments);
+            Execute(Shows<PageModels.DocumentsPageModel>("Dokumenty").ShowDocumentList, type);
+            return PageModel<PageModels.DocumentListPageModel>();
+        }
+
         public void StopServer() => _fourMagHost.Dispose();
+
+        /// <summary>A fresh server stand-in on the same port.</summary>
+        public FourMagServer.FourMagService RestartServer()
+        {
+            _fourMagHost.Dispose();
+            var fourMag = FourMagServer.Program.Start(ServerPort, Path.Combine(AppContext.BaseDirectory, "servers", "fourmag2"));
+            _fourMagHost = fourMag.Host;
+            return fourMag.Service;
+        }
 
         public static int FreePort()
         {

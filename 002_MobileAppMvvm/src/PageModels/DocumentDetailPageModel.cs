@@ -522,7 +522,7 @@ namespace MobileAppMvvm.PageModels
 
         public Command Article => new Command(async () =>
         {
-            await CoreMethods.PushPageModel<ArticleListPageModel>(true);
+            await CoreMethods.PushPageModel<ArticleListPageModel>(data: true);
         });
 
         public Command Delete => new Command(async () =>

@@ -50,10 +50,10 @@ namespace MobileAppMvvm.Services.Concrete
             {
                 throw new Exception("Nie zsynchronizowano bazy artykułów");
             }
-            var articleDeliveryStocks = (from stocks in _articlesContext.ArticleDeliveryStocks
+            var articleDeliveryStocks = (from stocks in _articlesContext.ArticleDeliveryStocks.AsNoTracking().AsEnumerable()
                     where stocks.ArticleSymbol.Contains(symbol, StringComparison.OrdinalIgnoreCase)
                     orderby stocks.WarehauseDeliveryDate
-                    select stocks).AsNoTracking()
+                    select stocks)
                 .AsEnumerable();
             return Task.FromResult(articleDeliveryStocks);
         }
@@ -65,9 +65,9 @@ namespace MobileAppMvvm.Services.Concrete
             {
                 throw new Exception("Nie zsynchronizowano bazy artykułów");
             }
-            var articles = (from article in _articlesContext.ArticleDeliveryStocks
+            var articles = (from article in _articlesContext.ArticleDeliveryStocks.AsNoTracking().AsEnumerable()
                 where article.DeliveryCode.Contains(deliveryCode, StringComparison.OrdinalIgnoreCase)
-                select article).AsNoTracking().AsEnumerable();
+                select article).AsEnumerable();
             return Task.FromResult(articles);
         }
 
@@ -96,7 +96,7 @@ namespace MobileAppMvvm.Services.Concrete
                     // Contains with a StringComparison and reflection in orderby cannot be
                     // translated to SQL, so the filtering and sorting run client-side over all
                     // articles. The result is lazy and runs on each enumeration.
-                    articles = (from article in _articlesContext.Articles
+                    articles = (from article in _articlesContext.Articles.AsNoTracking().AsEnumerable()
                             where
                             article.PrimaryBarcode.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
                             article.Name.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
@@ -107,11 +107,11 @@ namespace MobileAppMvvm.Services.Concrete
                             article.SupplierSymbol.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
                             articleIds.Contains(article.Symbol)
                             orderby prop.GetValue(article)
-                            select article).AsNoTracking().AsEnumerable();
+                            select article).AsEnumerable();
                 }
                 else
                 {
-                    articles = (from article in _articlesContext.Articles
+                    articles = (from article in _articlesContext.Articles.AsNoTracking().AsEnumerable()
                             where
                             article.PrimaryBarcode.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
                             article.Name.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
@@ -121,7 +121,7 @@ namespace MobileAppMvvm.Services.Concrete
                             article.Location3.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
                             article.SupplierSymbol.Contains(searchQuery, StringComparison.OrdinalIgnoreCase)
                             orderby prop.GetValue(article)
-                            select article).AsNoTracking().AsEnumerable();
+                            select article).AsEnumerable();
                 }
             }
             else
@@ -136,7 +136,7 @@ namespace MobileAppMvvm.Services.Concrete
                 {
                     var articleIds = GetArticleIdsByOptionalBarcode(searchQuery);
 
-                    articles = (from article in _articlesContext.Articles
+                    articles = (from article in _articlesContext.Articles.AsNoTracking().AsEnumerable()
                             where
                             article.PrimaryBarcode.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
                             article.Name.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
@@ -147,11 +147,11 @@ namespace MobileAppMvvm.Services.Concrete
                             article.SupplierSymbol.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
                             articleIds.Contains(article.Symbol)
                             orderby prop.GetValue(article)
-                            select article).AsNoTracking().AsEnumerable();
+                            select article).AsEnumerable();
                 }
                 else
                 {
-                    articles = (from article in _articlesContext.Articles
+                    articles = (from article in _articlesContext.Articles.AsNoTracking().AsEnumerable()
                             where
                             article.PrimaryBarcode.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
                             article.Name.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
@@ -161,7 +161,7 @@ namespace MobileAppMvvm.Services.Concrete
                             article.Location3.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
                             article.SupplierSymbol.Contains(searchQuery, StringComparison.OrdinalIgnoreCase)
                             orderby prop.GetValue(article)
-                            select article).AsNoTracking().AsEnumerable();
+                            select article).AsEnumerable();
                 }
             }
 
@@ -744,11 +744,11 @@ namespace MobileAppMvvm.Services.Concrete
             // Contains("") would.
             if (!string.IsNullOrEmpty(searchQuery))
             {
-                articleId = (from article in _articlesContext.ArticleBarcodes
+                articleId = (from article in _articlesContext.ArticleBarcodes.AsNoTracking().AsEnumerable()
                     where
                     article.Value.Contains(searchQuery, StringComparison.OrdinalIgnoreCase)
                     select article.ArticleId)
-                    .AsNoTracking().ToList();
+                    .ToList();
             }
 
             return articleId;
@@ -756,7 +756,7 @@ namespace MobileAppMvvm.Services.Concrete
 
         private string GetArticleIdsByOptionalBarcodeEqual(string searchQuery)
         {
-            var articleId = _articlesContext.ArticleBarcodes
+            var articleId = _articlesContext.ArticleBarcodes.AsNoTracking().AsEnumerable()
                 .SingleOrDefault(x => x.Value.Equals(searchQuery,StringComparison.OrdinalIgnoreCase))?.ArticleId;
             return articleId;
         }

@@ -30,7 +30,7 @@ namespace MobileAppMvvm.Services.Concrete
             if (_appSettings.LastSynchronizationContractors == default(DateTime))
                 throw new Exception("Nie zsynchronizowano bazy kontrahentów");
 
-            return _contractorsContext.Contractors.Where(x => x.Name.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) || x.NIP.Contains(searchQuery, StringComparison.OrdinalIgnoreCase)).AsNoTracking();
+            return _contractorsContext.Contractors.AsNoTracking().AsEnumerable().Where(x => x.Name.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) || x.NIP.Contains(searchQuery, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

@@ -37,24 +37,37 @@ namespace MobileAppMvvm.Services.Concrete
         public Task<IEnumerable<Document>> GetDocuments(DocumentType type, string searchQuery = "")
         {
             var search = (searchQuery ?? "").ToLower();
-            IEnumerable<Document> documents = _context.Documents
+            lock (_context)
+                return Task.FromResult<IEnumerable<Document>>(_context.Documents
                 .Where(d => d.Type == type)
                 .Where(d => search == "" || d.Id.ToLower().Contains(search) || d.ContractorName.ToLower().Contains(search) || d.OriginalNumber.ToLower().Contains(search))
                 .OrderByDescending(d => d.Date)
-                .ToList();
-            return Task.FromResult(documents);
+                .ToList());
         }
 
         public Task<Document> GetDocumentDetails(string docId)
-            => Task.FromResult(_context.Documents.Include(d => d.Items).FirstOrDefault(d => d.Id == docId));
+        {
+            lock (_context)
+                return Task.FromResult(_context.Documents.Include(d => d.Items).FirstOrDefault(d => d.Id == docId));
+        }
 
-        public bool IsDocumentExist(string id) => _context.Documents.Any(d => d.Id == id);
+        public bool IsDocumentExist(string id)
+        {
+            lock (_context)
+                return _context.Documents.Any(d => d.Id == id);
+        }
 
         /// <summary>
         /// Stores the document's header: a new document (the local copy of an order) starts with
         /// no lines, a known one keeps its lines.
         /// </summary>
         public void AddDocument(DocumentViewModel document)
+        {
+            lock (_context)
+                Store(document);
+        }
+
+        private void Store(DocumentViewModel document)
         {
             var stored = _context.Documents.FirstOrDefault(d => d.Id == document.Id);
             if (stored == null)
@@ -69,6 +82,12 @@ namespace MobileAppMvvm.Services.Concrete
         }
 
         public Document CreateDocument(DocumentType type)
+        {
+            lock (_context)
+                return Create(type);
+        }
+
+        private Document Create(DocumentType type)
         {
             _appSettings.CheckDocumentsCounters();
             var number = ChangeCounter(type, 1);
@@ -111,6 +130,12 @@ namespace MobileAppMvvm.Services.Concrete
         /// <summary>Gives the last number of the type back, with the empty document that carried it.</summary>
         public void DeductNumber(DocumentType type)
         {
+            lock (_context)
+                GiveBack(type);
+        }
+
+        private void GiveBack(DocumentType type)
+        {
             var number = ChangeCounter(type, 0);
             var document = _context.Documents.Include(d => d.Items).FirstOrDefault(d => d.Id == DocumentNumber(type, number));
             if (document != null && document.Items.Count == 0)
@@ -124,6 +149,12 @@ namespace MobileAppMvvm.Services.Concrete
 
         public void RemoveDocument(string documentId)
         {
+            lock (_context)
+                Remove(documentId);
+        }
+
+        private void Remove(string documentId)
+        {
             var document = _context.Documents.Include(d => d.Items).FirstOrDefault(d => d.Id == documentId);
             if (document == null)
                 return;
@@ -134,11 +165,14 @@ namespace MobileAppMvvm.Services.Concrete
 
         public void RemoveDocumentItem(string documentId, int documentItemId)
         {
-            var item = _context.Items.FirstOrDefault(i => i.DocumentId == documentId && i.Id == documentItemId);
-            if (item == null)
-                return;
-            _context.Items.Remove(item);
-            _context.SaveChanges();
+            lock (_context)
+            {
+                var item = _context.Items.FirstOrDefault(i => i.DocumentId == documentId && i.Id == documentItemId);
+                if (item == null)
+                    return;
+                _context.Items.Remove(item);
+                _context.SaveChanges();
+            }
         }
 
         /// <summary>
@@ -155,26 +189,32 @@ namespace MobileAppMvvm.Services.Concrete
                 RemoveDocument(documentId);
                 return;
             }
-            document.IsSent = true;
-            _context.SaveChanges();
+            UpdateDocument(documentId, d => d.IsSent = true);
         }
 
+        /// <summary>The pages read and write from the main thread and from workers: one at a time.</summary>
         private void UpdateItem(int documentItemId, Action<DocumentItem> change)
         {
-            var item = _context.Items.FirstOrDefault(i => i.Id == documentItemId);
-            if (item == null)
-                return;
-            change(item);
-            _context.SaveChanges();
+            lock (_context)
+            {
+                var item = _context.Items.FirstOrDefault(i => i.Id == documentItemId);
+                if (item == null)
+                    return;
+                change(item);
+                _context.SaveChanges();
+            }
         }
 
         private void UpdateDocument(string documentId, Action<Document> change)
         {
-            var document = _context.Documents.FirstOrDefault(d => d.Id == documentId);
-            if (document == null)
-                return;
-            change(document);
-            _context.SaveChanges();
+            lock (_context)
+            {
+                var document = _context.Documents.FirstOrDefault(d => d.Id == documentId);
+                if (document == null)
+                    return;
+                change(document);
+                _context.SaveChanges();
+            }
         }
 
         public void ChangeDocumentItemQuantity(int documentItemId, decimal val) => UpdateItem(documentItemId, i => i.Quantity = val);
@@ -190,9 +230,13 @@ namespace MobileAppMvvm.Services.Concrete
 
         public Task UpdateArticleStockInDocument(string docId, string symbol, decimal stock, CancellationToken token)
         {
-            foreach (var item in _context.Items.Where(i => i.DocumentId == docId).ToList().Where(i => i.Article?.Symbol == symbol))
-                item.Article.Stock = stock;
-            return _context.SaveChangesAsync(token);
+            lock (_context)
+            {
+                foreach (var item in _context.Items.Where(i => i.DocumentId == docId).ToList().Where(i => i.Article?.Symbol == symbol))
+                    item.Article.Stock = stock;
+                _context.SaveChanges();
+            }
+            return Task.CompletedTask;
         }
 
         public Task UpdateArticleStockInDocument2(int docItemId, decimal stock, CancellationToken token)
