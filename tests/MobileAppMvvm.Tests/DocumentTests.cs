@@ -13,18 +13,18 @@ namespace MobileAppMvvm.Tests
 {
     public class DocumentTests
     {
-        private const string Klej = "5901234000017", Sruba = "5901234000024";
-        private static readonly string Year = DateTime.Now.Year.ToString();
+        internal const string Klej = "5901234000017", Sruba = "5901234000024";
+        internal static readonly string Year = DateTime.Now.Year.ToString();
 
-        private static IDocumentService Documents(AppDriver app) => app.Run(() => FreshMvvm.FreshIOC.Container.Resolve<IDocumentService>());
+        internal static IDocumentService Documents(AppDriver app) => app.Run(() => FreshMvvm.FreshIOC.Container.Resolve<IDocumentService>());
 
-        private static Document Stored(AppDriver app, string id) => app.Run(() => Documents(app).GetDocumentDetails(id).Result);
+        internal static Document Stored(AppDriver app, string id) => app.Run(() => Documents(app).GetDocumentDetails(id).Result);
 
         /// <summary>Changes the stored settings as the application settings page does.</summary>
-        private static void Settings(AppDriver app, Action<AppSettings> change)
+        internal static void Settings(AppDriver app, Action<AppSettings> change)
             => app.Run(() => { var s = FreshMvvm.FreshIOC.Container.Resolve<AppSettings>(); s.Read(); change(s); s.Save(); });
 
-        private static DocumentDetailPageModel CreatePzWithContractor(AppDriver app)
+        internal static DocumentDetailPageModel CreatePzWithContractor(AppDriver app)
         {
             var list = app.OpenDocumentList(DocumentType.PZ);
             app.Execute(list.CreateDocument);
@@ -37,7 +37,7 @@ namespace MobileAppMvvm.Tests
             return app.PageModel<DocumentDetailPageModel>();
         }
 
-        private static void Scan(AppDriver app, DocumentDetailPageModel page, string code)
+        internal static void Scan(AppDriver app, DocumentDetailPageModel page, string code)
         {
             app.Run(() => page.Barcode = code);
             app.Execute(page.BarcodeCompleted);
@@ -51,7 +51,7 @@ namespace MobileAppMvvm.Tests
             app.Click(popup, "OK");
         }
 
-        private static decimal[] Quantities(AppDriver app, string id) => Stored(app, id).Items.OrderBy(i => i.Id).Select(i => i.Quantity).ToArray();
+        internal static decimal[] Quantities(AppDriver app, string id) => Stored(app, id).Items.OrderBy(i => i.Id).Select(i => i.Quantity).ToArray();
 
         [Fact]
         public void DocumentsMenu_OpensTheTypesList_OrSaysThePermissionIsMissing()

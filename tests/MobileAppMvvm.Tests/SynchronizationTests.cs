@@ -46,7 +46,7 @@ namespace MobileAppMvvm.Tests
             using var articles = new ArticlesContext();
             Assert.Equal(12, articles.Articles.Count());
             Assert.Equal(10, articles.Articles.Single(a => a.Symbol == "KLEJ-01").Stock);
-            Assert.Equal(2, articles.ArticleBarcodes.Count());
+            Assert.Equal(3, articles.ArticleDeliveryStocks.Count());
             Assert.Equal(4, articles.ArticleGroup.Count());
             app.WaitFor(() => page.ArticlesButtonDescription.StartsWith("Ostatnia synchronizacja: "), "the time on the button");
         }
