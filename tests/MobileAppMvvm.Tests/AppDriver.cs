@@ -138,6 +138,31 @@ namespace MobileAppMvvm.Tests
             return PageModel<PageModels.DocumentListPageModel>();
         }
 
+        /// <summary>Logs in, synchronises articles and orders, and opens the order list of the type.</summary>
+        public PageModels.CompletionListPageModel OpenOrders(CommonM.Models.DocumentType type, Action<Models.AppSettings> settings = null)
+        {
+            var start = LogIn();
+            if (settings != null)
+                Run(() => { var s = FreshMvvm.FreshIOC.Container.Resolve<Models.AppSettings>(); settings(s); Helpers.ExtensionMethods.Save(s); });
+            OpenFromSidebar("Synchronizacja");
+            var page = Shows<PageModels.SynchronizationPageModel>("Synchronizacja");
+            foreach (var command in new[] { page.ArticlesClicked, page.OrdersClicked })
+            {
+                var line = Lines.Length;
+                Execute(command);
+                WaitFor(() => Lines.Skip(line).Any(l => l.Contains("Synchronizacja zakończona")), "the end of the synchronisation");
+                Answer("Synchronizacja zakończona", "Ok");
+                WaitFor(() => page.IsButtonEnabled, "the buttons enabled again");
+            }
+            Back();
+            Execute(start.ShowDocuments);
+            Execute(Shows<PageModels.DocumentsPageModel>("Dokumenty").ShowCompletionDocuments);
+            Execute(PageModel<PageModels.CompletionDocumentsPageModel>().ShowCompletionDocuments, type);
+            var list = PageModel<PageModels.CompletionListPageModel>();
+            WaitFor(() => list.Items.Count > 0, "the orders");
+            return list;
+        }
+
         public void StopServer() => _fourMagHost.Dispose();
 
         /// <summary>A fresh server stand-in on the same port.</summary>
@@ -212,6 +237,14 @@ namespace MobileAppMvvm.Tests
 
         /// <summary>Types into the named entry or editor.</summary>
         public void Type(Element page, string name, string text) => Run(() => page.FindByName<InputView>(name).Text = text);
+
+        /// <summary>Taps the toolbar item with this text on the current page.</summary>
+        public void Toolbar(string text)
+            => Run(() =>
+            {
+                var item = CurrentPage.ToolbarItems.Single(t => t.Text == text);
+                item.Command.Execute(item.CommandParameter);
+            });
 
         /// <summary>The back button of the navigation bar.</summary>
         public void Back() => Run(() => CurrentPage.Navigation.PopAsync());

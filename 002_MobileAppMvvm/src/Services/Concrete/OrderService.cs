@@ -36,6 +36,13 @@ namespace MobileAppMvvm.Services.Concrete
         public Task<IEnumerable<Document>> GetOrders(DocumentType type, string searchQuery = "")
         {
             var search = (searchQuery ?? "").ToLower();
+            lock (_ordersContext)
+                lock (_documentsContext)
+                    return Task.FromResult<IEnumerable<Document>>(Orders(type, search));
+        }
+
+        private List<Document> Orders(DocumentType type, string search)
+        {
             var orders = _ordersContext.Documents.AsNoTracking()
                 .Where(d => d.Type == type)
                 .Where(d => search == "" || d.Id.ToLower().Contains(search) || d.ContractorName.ToLower().Contains(search) || d.OriginalNumber.ToLower().Contains(search))
@@ -51,28 +58,36 @@ namespace MobileAppMvvm.Services.Concrete
                 order.InvoiceId = copy.InvoiceId;
                 order.Comment = copy.Comment;
             }
-            return Task.FromResult<IEnumerable<Document>>(orders);
+            return orders;
         }
 
+        /// <summary>The pages read from the main thread and from workers: one at a time.</summary>
         public Task<Document> GetOrderDetails(string docId)
-            => Task.FromResult(_ordersContext.Documents.AsNoTracking().Include(d => d.Items).FirstOrDefault(d => d.Id == docId));
-
-        private static async Task UpdateStock(DbContext context, IQueryable<DocumentItem> items, string docId, string symbol, decimal stock, CancellationToken token)
         {
-            foreach (var item in items.Where(i => i.DocumentId == docId).ToList().Where(i => i.Article?.Symbol == symbol))
-                item.Article.Stock = stock;
-            await context.SaveChangesAsync(token);
+            lock (_ordersContext)
+                return Task.FromResult(_ordersContext.Documents.AsNoTracking().Include(d => d.Items).FirstOrDefault(d => d.Id == docId));
+        }
+
+        private static Task UpdateStock(DbContext context, IQueryable<DocumentItem> items, string docId, string symbol, decimal stock)
+        {
+            lock (context)
+            {
+                foreach (var item in items.Where(i => i.DocumentId == docId).ToList().Where(i => i.Article?.Symbol == symbol))
+                    item.Article.Stock = stock;
+                context.SaveChanges();
+            }
+            return Task.CompletedTask;
         }
 
         /// <summary>The stock of an article on the order's lines.</summary>
         public Task UpdateArticleStockInDocument(string docId, string symbol, decimal stock, CancellationToken token)
-            => UpdateStock(_ordersContext, _ordersContext.Items, docId, symbol, stock, token);
+            => UpdateStock(_ordersContext, _ordersContext.Items, docId, symbol, stock);
 
         /// <summary>The stock of an article on the order's lines and on its local copy.</summary>
         public async Task UpdateArticleStockInDocument2(string docId, string symbol, decimal stock, CancellationToken token)
         {
             await UpdateArticleStockInDocument(docId, symbol, stock, token);
-            await UpdateStock(_documentsContext, _documentsContext.Items, docId, symbol, stock, token);
+            await UpdateStock(_documentsContext, _documentsContext.Items, docId, symbol, stock);
         }
 
         /// <summary>
@@ -81,8 +96,10 @@ namespace MobileAppMvvm.Services.Concrete
         /// </summary>
         public async Task SendOrder(string orderId, string realizeAs)
         {
-            var copy = _documentsContext.Documents.Include(d => d.Items).FirstOrDefault(d => d.Id == orderId)
-                ?? throw new Exception("Nie rozpoczęto kompletacji dokumentu " + orderId);
+            Document copy;
+            lock (_documentsContext)
+                copy = _documentsContext.Documents.AsNoTracking().Include(d => d.Items).FirstOrDefault(d => d.Id == orderId)
+                    ?? throw new Exception("Nie rozpoczęto kompletacji dokumentu " + orderId);
             var login = new LoginModel(_appSettings.Username, Encoding.UTF8.GetString(Convert.FromBase64String(_appSettings.Password)));
             await _clientService.CreateDocument(copy, login, realizeAs ?? "");
             if (_appSettings.RemoveCompletedDocumentAfterSent)
@@ -90,33 +107,46 @@ namespace MobileAppMvvm.Services.Concrete
                 await RemoveOrder(orderId);
                 return;
             }
-            copy.IsSent = true;
-            await _documentsContext.SaveChangesAsync();
+            lock (_documentsContext)
+            {
+                _documentsContext.Documents.First(d => d.Id == orderId).IsSent = true;
+                _documentsContext.SaveChanges();
+            }
         }
 
         /// <summary>Removes the order and its local copy.</summary>
-        public async Task RemoveOrder(string orderId)
+        public Task RemoveOrder(string orderId)
         {
-            var order = _ordersContext.Documents.Include(d => d.Items).FirstOrDefault(d => d.Id == orderId);
-            if (order != null)
+            lock (_ordersContext)
             {
-                _ordersContext.Items.RemoveRange(order.Items);
-                _ordersContext.Documents.Remove(order);
-                await _ordersContext.SaveChangesAsync();
+                var order = _ordersContext.Documents.Include(d => d.Items).FirstOrDefault(d => d.Id == orderId);
+                if (order != null)
+                {
+                    _ordersContext.Items.RemoveRange(order.Items);
+                    _ordersContext.Documents.Remove(order);
+                    _ordersContext.SaveChanges();
+                }
             }
-            var copy = _documentsContext.Documents.Include(d => d.Items).FirstOrDefault(d => d.Id == orderId);
-            if (copy != null)
+            lock (_documentsContext)
             {
-                _documentsContext.Items.RemoveRange(copy.Items);
-                _documentsContext.Documents.Remove(copy);
-                await _documentsContext.SaveChangesAsync();
+                var copy = _documentsContext.Documents.Include(d => d.Items).FirstOrDefault(d => d.Id == orderId);
+                if (copy != null)
+                {
+                    _documentsContext.Items.RemoveRange(copy.Items);
+                    _documentsContext.Documents.Remove(copy);
+                    _documentsContext.SaveChanges();
+                }
             }
+            return Task.CompletedTask;
         }
 
         public Task<string> AddUserLockedDocument(UserLockedDocument userLockedDocument, bool force = false)
             => _clientService.AddUserLockedDocument(userLockedDocument, force);
 
         public Task<bool> ifOrderSent(string orderId)
-            => Task.FromResult(_documentsContext.Documents.AsNoTracking().Any(d => d.Id == orderId && d.IsSent));
+        {
+            lock (_documentsContext)
+                return Task.FromResult(_documentsContext.Documents.AsNoTracking().Any(d => d.Id == orderId && d.IsSent));
+        }
     }
 }
