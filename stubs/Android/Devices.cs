@@ -112,7 +112,7 @@ namespace Android.Bluetooth
         public Stream OutputStream { get; private set; }
 
         public void Connect()
-            => OutputStream = new FileStream(Sandbox.DevicePath("printer-" + _device.Address.Replace(":", "") + ".txt"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite) { };
+            => OutputStream = new FileStream(Sandbox.DevicePath("printer-" + _device.Address.Replace(":", "") + ".txt"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite, bufferSize: 1);
 
         public void Close()
         {

@@ -25,7 +25,7 @@ namespace MobileAppMvvm.PageModels
     /// non-null Article; any other init data, such as a scanned barcode string, starts a new
     /// product.
     /// </summary>
-    class ArticleDetailPageModel : FreshMvvm.FreshBasePageModel
+    public class ArticleDetailPageModel : FreshMvvm.FreshBasePageModel
     {
         private AppSettings _appSettings;
 
@@ -261,7 +261,7 @@ namespace MobileAppMvvm.PageModels
 
         private bool _toEdit;
 
-        private bool ToEdit
+        public bool ToEdit
         {
             get { return _toEdit; }
             set
