@@ -81,6 +81,9 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (_attached != null)
             {
+                // The previous activity is gone: its pages disappear, as Android tells them.
+                if (_attached.MainPage != null)
+                    Disappear(_attached.MainPage);
                 MessagingCenter.Unsubscribe<Page, AlertArguments>(_attached, Page.AlertSignalName);
                 MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(_attached, Page.ActionSheetSignalName);
                 MessagingCenter.Unsubscribe<object, string>(_attached, "Acr.UserDialogs.ShowLoading");

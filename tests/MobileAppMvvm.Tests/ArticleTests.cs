@@ -33,9 +33,12 @@ namespace MobileAppMvvm.Tests
             catch (System.InvalidOperationException) { return null; }
         }
 
+        /// <summary>Types the search and waits past the list's one-second throttle for its query.</summary>
         private static void Search(AppDriver app, ArticleListPageModel list, string text, params string[] expected)
         {
             app.Run(() => list.Barcode = text);
+            System.Threading.Thread.Sleep(1500);
+            app.WaitFor(() => !list.IsLoading, "the search done");
             app.WaitFor(() => Symbols(list)?.SequenceEqual(expected) == true, "the articles " + string.Join(",", expected) + " for " + text);
         }
 
@@ -85,9 +88,11 @@ namespace MobileAppMvvm.Tests
             var app = new AppDriver();
             var list = OpenArticles(app);
 
+            var line = app.Lines.Length;
             app.Execute(list.ItemTapped, list.Items.Single(a => a.Symbol == "TASMA-50"));
             var page = app.PageModel<ArticleDetailPageModel>();
-            app.WaitFor(() => page.Groups.Count == 4, "the groups");
+            app.WaitFor(() => page.Groups.Count == 4 && app.Lines.Skip(line).Contains("loading hidden"), "the groups");
+            app.Run(() => { });
             app.Run(() =>
             {
                 page.Name = "Taśma pakowa 48 mm";

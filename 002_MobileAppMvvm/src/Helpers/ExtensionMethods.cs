@@ -18,7 +18,11 @@ namespace MobileAppMvvm.Helpers
         public static void Save(this AppSettings settings)
         {
             var json = JsonConvert.SerializeObject(settings);
-            File.WriteAllText(settings.SettingFilePath, json);
+            // Written beside and moved over the file, so that a Read on another thread never
+            // meets a half-written file.
+            var written = settings.SettingFilePath + "." + Guid.NewGuid().ToString("N");
+            File.WriteAllText(written, json);
+            File.Move(written, settings.SettingFilePath, true);
         }
 
         /// <summary>
