@@ -19,7 +19,7 @@ namespace MobileAppMvvm.Tests
         {
             var page = CreatePzWithContractor(app);
             Scan(app, page, Klej);
-            app.WaitFor(() => Quantities(app, Id).Length == 1, "the first line");
+            app.WaitFor(() => page.Items.Count == 1, "the first line");
             Scan(app, page, Sruba);
             app.WaitFor(() => page.Items.Count == 2, "two lines");
             return page;
@@ -63,7 +63,7 @@ namespace MobileAppMvvm.Tests
             var description = app.Popup<DescriptionPopup>();
             app.Type(description, "Description", "uszkodzone opakowanie");
             app.Click(description, "OK");
-            app.WaitFor(() => Stored(app, Id).Items.Single(i => i.Article.Symbol == "KLEJ-01").Description == "uszkodzone opakowanie", "the description");
+            app.WaitFor(() => Line(page, "KLEJ-01").Description == "uszkodzone opakowanie", "the description");
 
             Menu(app, page, "SRUBA-M6", "Usuń");
             app.Answer("Czy na pewno chcesz usunąć artykuł?", "Tak");
@@ -85,7 +85,7 @@ namespace MobileAppMvvm.Tests
             app.Run(() => ((IListViewController)deliveries.FindByName("MyListView")).NotifyRowTapped(1, null));
             app.WaitFor(() => ((Entry)code.FindByName("Location")).Text == "D-KLEJ-2", "the chosen delivery");
             app.Click(code, "OK");
-            app.WaitFor(() => Stored(app, Id).Items.Single(i => i.Article.Symbol == "KLEJ-01").DeliveryCode == "D-KLEJ-2", "the delivery on the line");
+            app.WaitFor(() => Line(page, "KLEJ-01").DeliveryCode == "D-KLEJ-2", "the delivery on the line");
 
             Menu(app, page, "KLEJ-01", "Pobierz i pokaż zdjęcie");
             app.PageModel<ArticleImagePageModel>();

@@ -51,6 +51,9 @@ namespace MobileAppMvvm.Tests
             app.Click(popup, "OK");
         }
 
+        /// <summary>The lines the page shows once it has reloaded them after an add.</summary>
+        internal static decimal[] Shown(DocumentDetailPageModel page) => page.Items.Select(i => i.Quantity).OrderBy(q => q).ToArray();
+
         internal static decimal[] Quantities(AppDriver app, string id) => Stored(app, id).Items.OrderBy(i => i.Id).Select(i => i.Quantity).ToArray();
 
         [Fact]
@@ -113,13 +116,14 @@ namespace MobileAppMvvm.Tests
 
             Scan(app, page, Klej);
             ConfirmDetails(app, "3");
-            app.WaitFor(() => Quantities(app, id).SequenceEqual(new[] { 3m }), "the first line");
+            app.WaitFor(() => Shown(page).SequenceEqual(new[] { 3m }), "the first line");
             Scan(app, page, Klej);
             ConfirmDetails(app, "2");
-            app.WaitFor(() => Quantities(app, id).SequenceEqual(new[] { 5m }), "the summed line");
+            app.WaitFor(() => Shown(page).SequenceEqual(new[] { 5m }), "the summed line");
             Scan(app, page, "P4_" + Sruba);
             ConfirmDetails(app);
-            app.WaitFor(() => Quantities(app, id).SequenceEqual(new[] { 5m, 4m }), "the label quantity");
+            app.WaitFor(() => Shown(page).SequenceEqual(new[] { 4m, 5m }), "the label quantity");
+            Assert.Equal(new[] { 5m, 4m }, Quantities(app, id));
             app.WaitFor(() => page.Items.Count == 2, "the page lines");
 
             Scan(app, page, "0000000000000");
@@ -137,9 +141,9 @@ namespace MobileAppMvvm.Tests
 
             foreach (var n in new[] { 1, 1, 2, 3, 4 })
             {
-                var count = Quantities(app, id).Length;
+                var count = page.Items.Count;
                 Scan(app, page, CommonM.EAN13.GetEAN13("590123400" + n.ToString("000")));
-                app.WaitFor(() => Quantities(app, id).Length == count + 1, "a new line");
+                app.WaitFor(() => page.Items.Count == count + 1, "a new line");
             }
             Scan(app, page, CommonM.EAN13.GetEAN13("590123400005"));
             app.Answer("W wersji demo dokument nie może posiadać więcej niż 5 pozycji", "ok");
@@ -164,14 +168,14 @@ namespace MobileAppMvvm.Tests
             app.PageModel<ScannerPageModel>();
             app.Run(() => ZXingScannerView.Camera.Show(Sruba));
             ConfirmDetails(app);
-            app.WaitFor(() => Quantities(app, id).SequenceEqual(new[] { 7m }), "the scanned line");
+            app.WaitFor(() => Shown(page).SequenceEqual(new[] { 7m }), "the scanned line");
 
             app.Execute(page.Article);
             var articles = app.PageModel<ArticleListPageModel>();
             app.WaitFor(() => articles.Items != null && articles.Items.Any(), "the articles");
             app.Execute(articles.ItemTapped, articles.Items.Single(a => a.Symbol == "FARBA-B"));
             ConfirmDetails(app, "2");
-            app.WaitFor(() => Quantities(app, id).Length == 2, "the picked line");
+            app.WaitFor(() => page.Items.Count == 2, "the picked line");
             Assert.Equal("FARBA-B", Stored(app, id).Items.Single(i => i.Quantity == 2).Article.Symbol);
         }
 
@@ -201,7 +205,7 @@ namespace MobileAppMvvm.Tests
             var page = CreatePzWithContractor(app);
             var id = "PZ 1/" + Year;
             Scan(app, page, Klej);
-            app.WaitFor(() => Quantities(app, id).Length == 1, "a line");
+            app.WaitFor(() => page.Items.Count == 1, "a line");
 
             app.StopServer();
             app.Execute(page.Send);

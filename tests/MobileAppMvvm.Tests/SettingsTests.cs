@@ -16,7 +16,10 @@ namespace MobileAppMvvm.Tests
         {
             app.OpenFromSidebar("Ustawienia");
             app.Execute(app.Shows<SettingsPageModel>("Ustawienia").ShowApplicationSettings);
-            return app.PageModel<ApplicationSettingsPageModel>();
+            var page = app.PageModel<ApplicationSettingsPageModel>();
+            // The page first asks the server for the proxy type, which rereads the settings file.
+            System.Threading.Thread.Sleep(1000);
+            return page;
         }
 
         private static void Bluetooth(string content)
@@ -107,6 +110,8 @@ namespace MobileAppMvvm.Tests
             app.Type(popup, "Password", "admin123");
             app.Click(popup, "OK");
             var permissions = app.PageModel<UserPermissionSettingsPageModel>();
+            // The page first asks the server for the proxy type, which rereads the settings file.
+            System.Threading.Thread.Sleep(1000);
             app.Run(() => permissions.Settings.UPS_CanAddNewPZ = false);
             app.Execute(permissions.SaveSettings);
             app.Answer("Zapisano", "Ok");
