@@ -112,11 +112,14 @@ namespace MobileAppMvvm.Tests
         }
 
         /// <summary>Synchronises articles and contractors from the Synchronisation page, then goes back.</summary>
-        public void SyncArticlesAndContractors()
+        public void SyncArticlesAndContractors() => Synchronise(page => new[] { page.ArticlesClicked, page.ContractorsClicked });
+
+        /// <summary>Runs the chosen buttons of the Synchronisation page, then goes back.</summary>
+        public void Synchronise(Func<PageModels.SynchronizationPageModel, ICommand[]> buttons)
         {
             OpenFromSidebar("Synchronizacja");
             var page = Shows<PageModels.SynchronizationPageModel>("Synchronizacja");
-            foreach (var command in new[] { page.ArticlesClicked, page.ContractorsClicked })
+            foreach (var command in buttons(page))
             {
                 var line = Lines.Length;
                 Execute(command);
@@ -144,17 +147,7 @@ namespace MobileAppMvvm.Tests
             var start = LogIn();
             if (settings != null)
                 Run(() => { var s = FreshMvvm.FreshIOC.Container.Resolve<Models.AppSettings>(); settings(s); Helpers.ExtensionMethods.Save(s); });
-            OpenFromSidebar("Synchronizacja");
-            var page = Shows<PageModels.SynchronizationPageModel>("Synchronizacja");
-            foreach (var command in new[] { page.ArticlesClicked, page.OrdersClicked })
-            {
-                var line = Lines.Length;
-                Execute(command);
-                WaitFor(() => Lines.Skip(line).Any(l => l.Contains("Synchronizacja zakończona")), "the end of the synchronisation");
-                Answer("Synchronizacja zakończona", "Ok");
-                WaitFor(() => page.IsButtonEnabled, "the buttons enabled again");
-            }
-            Back();
+            Synchronise(page => new[] { page.ArticlesClicked, page.OrdersClicked });
             Execute(start.ShowDocuments);
             Execute(Shows<PageModels.DocumentsPageModel>("Dokumenty").ShowCompletionDocuments);
             Execute(PageModel<PageModels.CompletionDocumentsPageModel>().ShowCompletionDocuments, type);
