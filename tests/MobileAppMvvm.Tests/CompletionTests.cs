@@ -33,12 +33,15 @@ namespace MobileAppMvvm.Tests
         public void CompletionMenu_ListsTheSynchronisedOrdersOfEachType_OrSaysWhatIsMissing()
         {
             var app = new AppDriver();
-            var list = app.OpenOrders(DocumentType.ZK);
+            var list = app.OpenOrders(DocumentType.ZK, s => s.SynchronizeWZ_K = true);
             Assert.Equal(new[] { "ZK 1/2026", "ZK 2/2026" }, list.Items.Select(d => d.Id).OrderBy(i => i));
-            app.Back();
-            app.Execute(app.PageModel<CompletionDocumentsPageModel>().ShowCompletionDocuments, DocumentType.ZD);
-            var zd = app.PageModel<CompletionListPageModel>();
-            app.WaitFor(() => zd.Items.Select(d => d.Id).SequenceEqual(new[] { "ZD 1/2026" }), "the ZD orders");
+            foreach (var (type, id) in new[] { (DocumentType.ZD, "ZD 1/2026"), (DocumentType.WZ_K, "WZ 7/2026") })
+            {
+                app.Back();
+                app.Execute(app.PageModel<CompletionDocumentsPageModel>().ShowCompletionDocuments, type);
+                var other = app.PageModel<CompletionListPageModel>();
+                app.WaitFor(() => other.Items.Select(d => d.Id).SequenceEqual(new[] { id }), "the orders of " + type);
+            }
 
             app.Back();
             app.Back();
