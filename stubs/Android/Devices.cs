@@ -35,7 +35,7 @@ namespace Android.Net
 
 namespace Android.Media
 {
-    public enum RingtoneType { Ringtone = 1, Notification = 2, Alarm = 4 }
+    public enum RingtoneType { Notification = 2 }
 
     public static class RingtoneManager
     {

@@ -25,14 +25,11 @@ namespace Java.Security
 
         private MessageDigest(IncrementalHash hash) => _hash = hash;
 
+        /// <summary>"MD5" only: the one digest the app asks for.</summary>
         public static MessageDigest GetInstance(string algorithm)
-            => algorithm.ToUpperInvariant() switch
-            {
-                "MD5" => new MessageDigest(IncrementalHash.CreateHash(HashAlgorithmName.MD5)),
-                "SHA-1" => new MessageDigest(IncrementalHash.CreateHash(HashAlgorithmName.SHA1)),
-                "SHA-256" => new MessageDigest(IncrementalHash.CreateHash(HashAlgorithmName.SHA256)),
-                _ => throw new ArgumentException("No such algorithm: " + algorithm)
-            };
+            => algorithm.ToUpperInvariant() == "MD5"
+                ? new MessageDigest(IncrementalHash.CreateHash(HashAlgorithmName.MD5))
+                : throw new ArgumentException("No such algorithm: " + algorithm);
 
         public void Update(byte[] input) => _hash.AppendData(input);
 
@@ -72,11 +69,11 @@ namespace Javax.Crypto
 
         public byte[] DoFinal(byte[] input)
         {
+            if (_mode != CipherMode.DecryptMode)
+                throw new NotSupportedException("The app only decrypts");
             using var aes = Aes.Create();
             aes.Key = _key;
-            return _mode == CipherMode.DecryptMode
-                ? aes.DecryptCbc(input, _iv, PaddingMode.PKCS7)
-                : aes.EncryptCbc(input, _iv, PaddingMode.PKCS7);
+            return aes.DecryptCbc(input, _iv, PaddingMode.PKCS7);
         }
     }
 }
@@ -110,8 +107,7 @@ namespace Javax.Crypto.Spec
 
 namespace Android.Util
 {
-    [Flags]
-    public enum Base64Flags { Default = 0, NoPadding = 1, NoWrap = 2 }
+    public enum Base64Flags { Default = 0 }
 
     public static class Base64
     {

@@ -18,12 +18,6 @@ namespace FreshMvvm
         public void Register<T>(T instance, string name = "") where T : class
             => _registrations[(typeof(T), name)] = () => instance;
 
-        public void Register<TInterface, TImplementation>() where TImplementation : TInterface
-            => _registrations[(typeof(TInterface), "")] = () => Build(typeof(TImplementation));
-
-        public void Register<TInterface>(Func<TInterface> factory) where TInterface : class
-            => _registrations[(typeof(TInterface), "")] = factory;
-
         public T Resolve<T>(string name = "") where T : class => (T)Resolve(typeof(T), name);
 
         public object Resolve(Type type, string name = "")

@@ -6,7 +6,7 @@ namespace Plugin.InputKit.Shared.Controls
 {
     public class CheckBox : ContentView
     {
-        public enum CheckType { Box, Check, Cross, Star, Material }
+        public enum CheckType { Box, Material }
 
         public static readonly BindableProperty IsCheckedProperty =
             BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(CheckBox), false, BindingMode.TwoWay);

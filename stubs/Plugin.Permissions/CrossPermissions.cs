@@ -6,9 +6,9 @@ using Plugin.Permissions.Abstractions;
 
 namespace Plugin.Permissions.Abstractions
 {
-    public enum Permission { Unknown, Camera, Storage, Location }
+    public enum Permission { Camera }
 
-    public enum PermissionStatus { Denied, Disabled, Granted, Restricted, Unknown }
+    public enum PermissionStatus { Denied, Granted }
 
     public interface IPermissions
     {

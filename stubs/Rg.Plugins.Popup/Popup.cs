@@ -20,16 +20,9 @@ namespace Rg.Plugins.Popup.Pages
     public class PopupPage : ContentPage
     {
         public bool IsAnimationEnabled { get; set; } = true;
-        public bool CloseWhenBackgroundIsClicked { get; set; } = true;
 
-        protected virtual bool OnBackgroundClicked() => CloseWhenBackgroundIsClicked;
-
-        /// <summary>A tap outside the popup.</summary>
-        public async Task SendBackgroundClicked()
-        {
-            if (OnBackgroundClicked() && Services.PopupNavigation.PopupStack.Contains(this))
-                await Services.PopupNavigation.PopAsync();
-        }
+        /// <summary>Whether a tap outside the popup closes it.</summary>
+        protected virtual bool OnBackgroundClicked() => true;
     }
 }
 

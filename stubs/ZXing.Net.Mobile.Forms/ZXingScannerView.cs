@@ -33,8 +33,6 @@ namespace ZXing.Net.Mobile.Forms
         public Result Result { get => (Result)GetValue(ResultProperty); set => SetValue(ResultProperty, value); }
         public ICommand ScanResultCommand { get => (ICommand)GetValue(ScanResultCommandProperty); set => SetValue(ScanResultCommandProperty, value); }
 
-        public event Action<Result> OnScanResult;
-
         /// <summary>The camera of the device: every view that scans now sees this code.</summary>
         public static class Camera
         {
@@ -53,7 +51,6 @@ namespace ZXing.Net.Mobile.Forms
         private void Report(Result result)
         {
             Result = result;
-            OnScanResult?.Invoke(result);
             if (ScanResultCommand?.CanExecute(result) == true)
                 ScanResultCommand.Execute(result);
         }
