@@ -2,7 +2,6 @@
 // There is no screen: a pushed popup is told it appears and its title or type is printed.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
