@@ -137,6 +137,7 @@ namespace MobileAppMvvm.Tests
             Scan(app, page, "P5_" + Sruba);
             app.Answer("Czy na pewno chcesz wysłać dokument?", "Tak");
             Assert.True(page.IsEmpty);
+            Assert.StartsWith("Kompletacja zakończona", page.EmptyListText);
             app.WaitFor(() => list.Items.All(d => d.Id != "ZK 1/2026"), "the order leaves the list");
             var sent = Assert.Single(app.Server.Received);
             Assert.Equal(new[] { 2m, 5m }, sent.Document.Items.OrderBy(i => i.PozycjaId).Select(i => i.Quantity));
