@@ -36,7 +36,7 @@ namespace Android.Content
 {
     public class Context
     {
-        public string PackageName => "pl.mobileappmvvm";
+        public string PackageName => PackageManager.Manifest.Attribute("package").Value;
         public PackageManager PackageManager { get; } = new PackageManager();
         public AssetManager Assets { get; } = new AssetManager();
 
@@ -57,14 +57,20 @@ namespace Android.Content.PM
         public int VersionCode { get; set; }
     }
 
+    /// <summary>The installed package: the head's AndroidManifest.xml beside the program.</summary>
     public class PackageManager
     {
+        private static readonly System.Xml.Linq.XNamespace AndroidNamespace = "http://schemas.android.com/apk/res/android";
+
+        internal static System.Xml.Linq.XElement Manifest
+            => System.Xml.Linq.XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
+
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
-        {
-            var version = typeof(PackageManager).Assembly.GetName().Version;
-            var entry = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version ?? version;
-            return new PackageInfo { VersionName = entry.ToString(3), VersionCode = entry.Major * 10000 + entry.Minor * 100 + entry.Build };
-        }
+            => new PackageInfo
+            {
+                VersionName = Manifest.Attribute(AndroidNamespace + "versionName").Value,
+                VersionCode = int.Parse(Manifest.Attribute(AndroidNamespace + "versionCode").Value)
+            };
     }
 }
 

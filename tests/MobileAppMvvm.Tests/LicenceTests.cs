@@ -107,6 +107,7 @@ namespace MobileAppMvvm.Tests
             }
             Assert.Equal(new[] { "error", "message", "support", "version" }, app.Web.Reports.Select(r => r.message_type));
             Assert.Contains("Treść support", app.Web.Reports[2].user_message);
+            Assert.Equal("1.0", app.Web.Reports[2].app_ver);
 
             app.Execute(help.ReportNote);
             app.Click(app.Popup<ReportNotePopup>(), "Zgłaszam błąd");
