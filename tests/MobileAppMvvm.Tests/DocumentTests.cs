@@ -132,6 +132,28 @@ namespace MobileAppMvvm.Tests
         }
 
         [Fact]
+        public void DeliveryCode_IsCheckedOnTheServer_WhenTheRealTimeCheckIsOn()
+        {
+            var app = new AppDriver();
+            Settings(app, s => { s.ShowDetails = true; s.CanAddedDeliveryCode = true; s.CheckInRealTimeSerialCodeAndSerialQuantity = true; });
+            var page = CreatePzWithContractor(app);
+
+            foreach (var quantity in new[] { "8", "5" })
+            {
+                Scan(app, page, Klej);
+                var popup = app.Popup<ArticleDetailsWithDeliveryCodePopup>();
+                app.Type(popup, "DeliveryCodeInput", "D-KLEJ-1");
+                app.Type(popup, "QuantityInput", quantity);
+                app.Click(popup, "OK");
+                if (quantity == "8")
+                    app.Answer("Za mała ilość na dostawie D-KLEJ-1", "ok");
+            }
+
+            app.WaitFor(() => page.Items.Count == 1, "the line");
+            Assert.Equal(("D-KLEJ-1", 5m), (page.Items[0].DeliveryCode, page.Items[0].Quantity));
+        }
+
+        [Fact]
         public void Demo_RefusesTheSixthLine_AndWithoutSummingAScanIsANewLine()
         {
             var app = new AppDriver();
