@@ -36,13 +36,19 @@ namespace MobileAppMvvm.Services.Concrete
 
         public Task<IEnumerable<Document>> GetDocuments(DocumentType type, string searchQuery = "")
         {
-            var search = (searchQuery ?? "").ToLower();
             lock (_context)
-                return Task.FromResult<IEnumerable<Document>>(_context.Documents
+                return Task.FromResult<IEnumerable<Document>>(OfType(_context.Documents, type, searchQuery));
+        }
+
+        /// <summary>The documents of a type whose number, contractor or original number holds the search, newest first.</summary>
+        internal static List<Document> OfType(IQueryable<Document> documents, DocumentType type, string searchQuery)
+        {
+            var search = (searchQuery ?? "").ToLower();
+            return documents
                 .Where(d => d.Type == type)
                 .Where(d => search == "" || d.Id.ToLower().Contains(search) || d.ContractorName.ToLower().Contains(search) || d.OriginalNumber.ToLower().Contains(search))
                 .OrderByDescending(d => d.Date)
-                .ToList());
+                .ToList();
         }
 
         public Task<Document> GetDocumentDetails(string docId)

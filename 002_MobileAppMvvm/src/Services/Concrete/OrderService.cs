@@ -35,19 +35,14 @@ namespace MobileAppMvvm.Services.Concrete
         /// <summary>The orders of a type; an order with a local copy shows the copy's state.</summary>
         public Task<IEnumerable<Document>> GetOrders(DocumentType type, string searchQuery = "")
         {
-            var search = (searchQuery ?? "").ToLower();
             lock (_ordersContext)
                 lock (_documentsContext)
-                    return Task.FromResult<IEnumerable<Document>>(Orders(type, search));
+                    return Task.FromResult<IEnumerable<Document>>(Orders(type, searchQuery));
         }
 
-        private List<Document> Orders(DocumentType type, string search)
+        private List<Document> Orders(DocumentType type, string searchQuery)
         {
-            var orders = _ordersContext.Documents.AsNoTracking()
-                .Where(d => d.Type == type)
-                .Where(d => search == "" || d.Id.ToLower().Contains(search) || d.ContractorName.ToLower().Contains(search) || d.OriginalNumber.ToLower().Contains(search))
-                .OrderByDescending(d => d.Date)
-                .ToList();
+            var orders = DocumentService.OfType(_ordersContext.Documents.AsNoTracking(), type, searchQuery);
             foreach (var order in orders)
             {
                 var copy = _documentsContext.Documents.AsNoTracking().FirstOrDefault(d => d.Id == order.Id);
