@@ -142,11 +142,43 @@ namespace Xamarin.Forms.Platform.Android
         private static readonly System.Reflection.PropertyInfo PlatformEnabled =
             typeof(VisualElement).GetProperty("IsPlatformEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
 
-        /// <summary>What a renderer does when it takes a page: the page may now show its alerts.</summary>
+        /// <summary>
+        /// What a renderer does when it takes a page: the page may now show its alerts, and its
+        /// elements answer focus requests.
+        /// </summary>
         public static void Render(Page page)
         {
-            if (page != null && !(bool)PlatformEnabled.GetValue(page))
+            if (page == null)
+                return;
+            if (!(bool)PlatformEnabled.GetValue(page))
                 PlatformEnabled.SetValue(page, true);
+            page.DescendantAdded -= OnDescendantAdded;
+            page.DescendantAdded += OnDescendantAdded;
+            foreach (var element in page.Descendants())
+                AnswerFocus(element);
+        }
+
+        private static void OnDescendantAdded(object sender, ElementEventArgs e) => AnswerFocus(e.Element);
+
+        private static void AnswerFocus(Element element)
+        {
+            if (!(element is VisualElement visual))
+                return;
+            visual.FocusChangeRequested -= OnFocusChangeRequested;
+            visual.FocusChangeRequested += OnFocusChangeRequested;
+        }
+
+        private static VisualElement _focused;
+
+        /// <summary>As Android: one element has the focus; the one that takes it runs its Focused event.</summary>
+        private static void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs args)
+        {
+            var element = (VisualElement)sender;
+            if (args.Focus && _focused != null && _focused != element)
+                _focused.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            element.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, args.Focus);
+            _focused = args.Focus ? element : null;
+            args.Result = true;
         }
 
         private static void Appear(Page page)

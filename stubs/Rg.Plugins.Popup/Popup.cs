@@ -38,9 +38,7 @@ namespace Rg.Plugins.Popup.Services
             _stack.Add(page);
             Console.WriteLine("popup shown: " + (string.IsNullOrEmpty(page.Title) ? page.GetType().Name : page.Title));
             page.Parent = Application.Current;
-            // As the renderer does when it takes a page: the popup may now show its alerts.
-            typeof(VisualElement).GetProperty("IsPlatformEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .SetValue(page, true);
+            Xamarin.Forms.Platform.Android.Screen.Render(page);
             page.SendAppearing();
             return Task.CompletedTask;
         }

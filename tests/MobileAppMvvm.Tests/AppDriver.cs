@@ -11,9 +11,28 @@ using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: MobileAppMvvm.Tests.NoMainThreadException]
 
 namespace MobileAppMvvm.Tests
 {
+    /// <summary>
+    /// An exception that reaches the main looper ends the app on Android: a test during which
+    /// the looper printed one fails.
+    /// </summary>
+    public class NoMainThreadException : Xunit.Sdk.BeforeAfterTestAttribute
+    {
+        private int _firstLine;
+
+        public override void Before(System.Reflection.MethodInfo methodUnderTest) => _firstLine = Screen.Lines.Count;
+
+        public override void After(System.Reflection.MethodInfo methodUnderTest)
+        {
+            Host.Run(() => { });
+            var exception = Screen.Lines.Skip(_firstLine).FirstOrDefault(l => l.StartsWith("unhandled exception on the main thread"));
+            Assert.True(exception == null, exception);
+        }
+    }
+
     /// <summary>
     /// Starts the app as AndroidHost does, in an emptied sandbox beside the tests, and acts as a
     /// user on the main looper.

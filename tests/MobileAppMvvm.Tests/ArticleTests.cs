@@ -154,6 +154,8 @@ namespace MobileAppMvvm.Tests
             app.Execute(page.ShowStocks);
             var stocks = app.Popup<StocksListPopup>();
             Assert.Equal(new[] { ("MAG", 10m), ("MAG2", 1m) }, stocks.Items.Select(s => (s.WarehouseName, s.Stock)));
+            app.WaitForLine("loading hidden");
+            Assert.DoesNotContain(app.Lines, l => l.StartsWith("alert: Błąd"));
             app.Run(() => Rg.Plugins.Popup.Services.PopupNavigation.PopAsync());
 
             app.Execute(page.DownloadAndShowPicture);

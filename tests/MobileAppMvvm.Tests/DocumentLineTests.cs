@@ -37,7 +37,10 @@ namespace MobileAppMvvm.Tests
         public void LineMenu_RemovesAndChangesQuantityLocationAndDescription()
         {
             var app = new AppDriver();
+            Settings(app, s => s.ShowVirtualKeyboard = true);
             var page = PzWithLines(app);
+            // The scan field takes the focus, and with the setting on its keyboard shows.
+            Assert.Contains("keyboard shown", app.Lines);
 
             Menu(app, page, "KLEJ-01", "Zmień ilość");
             var quantity = app.Popup<QuantityPopup>();
@@ -98,6 +101,8 @@ namespace MobileAppMvvm.Tests
             var app = new AppDriver();
             Settings(app, s => s.RemoveNewDocumentAfterSent = false);
             var page = PzWithLines(app);
+            Assert.Contains("keyboard hidden", app.Lines);
+            Assert.DoesNotContain("keyboard shown", app.Lines);
 
             app.Execute(page.SetComment);
             var comment = app.Popup<CommentPopup>();
@@ -119,9 +124,9 @@ namespace MobileAppMvvm.Tests
             app.WaitFor(() => Line(page, "KLEJ-01").Quantity == 1, "the undone scan");
 
             app.Execute(page.ToggleKeyboard);
-            app.WaitForLine("keyboard shown");
+            Assert.Equal("keyboard shown", app.Lines.Last());
             app.Execute(page.ToggleKeyboard);
-            app.WaitForLine("keyboard hidden");
+            Assert.Equal("keyboard hidden", app.Lines.Last());
 
             app.Execute(page.Send);
             app.Answer("Czy na pewno chcesz wysłać dokument?", "Tak");
