@@ -33,7 +33,16 @@ namespace ZXing.Net.Mobile.Forms
         public Result Result { get => (Result)GetValue(ResultProperty); set => SetValue(ResultProperty, value); }
         public ICommand ScanResultCommand { get => (ICommand)GetValue(ScanResultCommandProperty); set => SetValue(ScanResultCommandProperty, value); }
 
-        /// <summary>The camera of the device: every view that scans now sees this code.</summary>
+        /// <summary>Whether the view's page is still in the app: the camera stops with a page that is left.</summary>
+        private bool IsShown()
+        {
+            Element element = this;
+            while (element.Parent != null)
+                element = element.Parent;
+            return element is Application;
+        }
+
+        /// <summary>The camera of the device: every view shown that scans now sees this code.</summary>
         public static class Camera
         {
             public static void Show(string text)
@@ -41,7 +50,7 @@ namespace ZXing.Net.Mobile.Forms
                 var seen = new List<ZXingScannerView>();
                 lock (_views)
                     foreach (var reference in _views)
-                        if (reference.TryGetTarget(out var view) && view.IsScanning && view.IsAnalyzing)
+                        if (reference.TryGetTarget(out var view) && view.IsScanning && view.IsAnalyzing && view.IsShown())
                             seen.Add(view);
                 foreach (var view in seen)
                     view.Report(new Result(text, null, null, BarcodeFormat.EAN_13));

@@ -164,6 +164,10 @@ namespace MobileAppMvvm.Tests
             app.Type(undo, "BarcodeInput", Pedzel);
             app.Click(undo, "OK");
             app.WaitFor(() => Missing(page, "PEDZEL-50") == 1, "the undone pick");
+            app.Execute(page.Cancel);
+            app.Click(app.Popup<CancelScanningPopup>(), "Anuluj");
+            Scan(app, page, Pedzel);
+            app.WaitFor(() => Missing(page, "PEDZEL-50") == 0, "a normal pick after Anuluj");
 
             app.Execute(page.Quantity);
             var quantity = app.Popup<QuantityPopup>();

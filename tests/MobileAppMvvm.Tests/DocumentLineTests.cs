@@ -122,6 +122,23 @@ namespace MobileAppMvvm.Tests
             app.Type(undo, "BarcodeInput", Klej);
             app.Click(undo, "OK");
             app.WaitFor(() => Line(page, "KLEJ-01").Quantity == 1, "the undone scan");
+            app.Execute(page.Cancel);
+            app.Click(app.Popup<CancelScanningPopup>(), "Anuluj");
+            Scan(app, page, Klej);
+            app.WaitFor(() => Line(page, "KLEJ-01").Quantity == 2, "a normal scan after Anuluj");
+            app.Execute(page.Cancel);
+            undo = app.Popup<CancelScanningPopup>();
+            app.Run(() => ((IButtonController)undo.FindByName("CameraBtn")).SendClicked());
+            app.PageModel<ScannerPageModel>();
+            app.Back();
+            Scan(app, app.PageModel<DocumentDetailPageModel>(), Klej);
+            app.WaitFor(() => Line(page, "KLEJ-01").Quantity == 3, "a normal scan after the camera left without a code");
+            app.Execute(page.Cancel);
+            undo = app.Popup<CancelScanningPopup>();
+            app.Run(() => ((IButtonController)undo.FindByName("CameraBtn")).SendClicked());
+            app.PageModel<ScannerPageModel>();
+            app.Run(() => ZXing.Net.Mobile.Forms.ZXingScannerView.Camera.Show(Klej));
+            app.WaitFor(() => Line(page, "KLEJ-01").Quantity == 2, "the scan undone by the camera");
 
             app.Execute(page.ToggleKeyboard);
             Assert.Equal("keyboard shown", app.Lines.Last());

@@ -41,6 +41,7 @@ namespace MobileAppMvvm.PageModels
 
         private bool _isEmpty;
         private bool _isCanceling;
+        private bool _undoByCamera;
         private bool _isKeyboardVisible;
         private bool _isShowKeyboardEnabled;
         private int _rotationDegrees;
@@ -252,6 +253,7 @@ namespace MobileAppMvvm.PageModels
             // saved. An Article picked from the list opens the details popup.
             if (returnedData is string stringData)
             {
+                IsCanceling = _undoByCamera;
                 Barcode = stringData;
                 BarcodeCompleted.Execute(null);
             }
@@ -270,6 +272,8 @@ namespace MobileAppMvvm.PageModels
         protected override void ViewIsAppearing(object sender, EventArgs e)
         {
             base.ViewIsAppearing(sender, e);
+            // Back from the camera, with or without a code: the next camera code is a normal scan.
+            _undoByCamera = false;
             BarcodeInput.Focus();
         }
 
@@ -372,6 +376,8 @@ namespace MobileAppMvvm.PageModels
             }
             catch (Exception ex)
             {
+                // An undo code from the camera that is not found cancels nothing.
+                IsCanceling = false;
                 DependencyService.Get<IAudio>().PlaySound();
                 await CoreMethods.DisplayAlert("Błąd", ex.Message, "Ok");
                 BarcodeInput.Focus();
@@ -445,14 +451,15 @@ namespace MobileAppMvvm.PageModels
 
         public Command Cancel => new Command(async () =>
         {
-            IsCanceling = true;
             var cancelPopup = new CancelScanningPopup();
             // Scans made in the cancel popup use the same delivery-code-first lookup as normal
             // scans. They go straight to AddArticle, where IsCanceling negates the amount. A
-            // failure ends the handler without a message.
+            // failure ends the handler without a message and leaves the page in normal mode, as
+            // closing the popup without a code does.
             cancelPopup.OnBarcodeScanned += (se, o) =>
             {
                 Article article = new Article();
+                IsCanceling = true;
                 try
                 {
                     if (_appSettings.SearchArticleForDeliveryCode)
@@ -475,12 +482,13 @@ namespace MobileAppMvvm.PageModels
                         AddArticle(article, Amount);
                     }
                 }
-                catch { }
+                catch { IsCanceling = false; }
             };
-            // The camera path returns its result through ReverseInit, as a string. That string is
-            // handled as a normal scan while IsCanceling is still set.
+            // The camera path returns its result through ReverseInit, as a string, which sets
+            // IsCanceling for that one code; leaving the camera without a code cancels nothing.
             cancelPopup.OnCameraBtnClicked += async (se, o) =>
             {
+                _undoByCamera = true;
                 await CoreMethods.PushPageModel<ScannerPageModel>();
             };
             await PopupNavigation.PushAsync(cancelPopup);
@@ -862,9 +870,9 @@ namespace MobileAppMvvm.PageModels
                 await CoreMethods.DisplayAlert("Informacja", "Nie można kompletować pozycji na wysłanym już dokumencie", "ok");
                 return;
             }
-            // Undo is a negative add. While the cancel popup is active, every quantity is negated
-            // (for example 3 becomes -3). The finally block below clears IsCanceling after a
-            // single add, so each undo has to be started again from the toolbar.
+            // Undo is a negative add. The code handed back by the cancel popup has its quantity
+            // negated (for example 3 becomes -3). The finally block below clears IsCanceling after
+            // a single add, so each undo has to be started again from the toolbar.
             amount = IsCanceling ? decimal.Negate(amount) : amount;
             try
             {

@@ -40,6 +40,7 @@ namespace MobileAppMvvm.PageModels
         private bool isEmpty;
         private bool _isMM;
         private bool isCanceling;
+        private bool undoByCamera;
         private bool isKeyboardVisible;
         private bool isShowKeyboardEnabled;
         private int rotationDegrees;
@@ -244,6 +245,7 @@ namespace MobileAppMvvm.PageModels
             // straight to the details popup.
             if (returnedData is string barcode)
             {
+                IsCanceling = undoByCamera;
                 Barcode = barcode;
                 BarcodeCompleted.Execute(null);
             }
@@ -268,6 +270,8 @@ namespace MobileAppMvvm.PageModels
         {
 
             base.ViewIsAppearing(sender, e);
+            // Back from the camera, with or without a code: the next camera code is a normal scan.
+            undoByCamera = false;
             // PZ, PW, WZ and RW documents need a contractor. If the user declines to add one, the
             // document number is given back through DeductNumber and the page closes without
             // animation.
@@ -442,7 +446,9 @@ namespace MobileAppMvvm.PageModels
             catch (Exception exception)
             {
                 // Any lookup failure plays the error sound and lets the user go to the new article
-                // page with the scanned barcode.
+                // page with the scanned barcode. An undo code from the camera that is not found
+                // cancels nothing.
+                IsCanceling = false;
                 DependencyService.Get<IAudio>().PlaySound();
                 if (await CoreMethods.DisplayAlert("Uwaga", exception.Message, "Dodaj produkt", "Ok"))
                 {
@@ -458,9 +464,9 @@ namespace MobileAppMvvm.PageModels
 
         public Command Cancel => new Command(async () =>
         {
-            // Canceling mode makes the next AddArticle negate its quantity. AddArticle resets the
-            // flag in finally, so only one item is canceled per popup scan.
-            IsCanceling = true;
+            // Canceling mode makes AddArticle negate the quantity of the code that the popup, or the
+            // camera opened from it, hands back. AddArticle resets the flag in finally, so only one
+            // item is canceled per popup scan; closing the popup without a code cancels nothing.
             var popup = new CancelScanningPopup();
             popup.OnBarcodeScanned += (se, o) =>
             {
@@ -486,10 +492,12 @@ namespace MobileAppMvvm.PageModels
                         article.Stock = article.Stock / article.UoMSalePrec;
                     }
                 }
+                IsCanceling = true;
                 AddArticle(article, Amount);
             };
             popup.OnCameraBtnClicked += async (se, o) =>
             {
+                undoByCamera = true;
                 await CoreMethods.PushPageModel<ScannerPageModel>(true);
             };
             await PopupNavigation.PushAsync(popup);
