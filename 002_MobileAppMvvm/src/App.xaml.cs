@@ -61,7 +61,11 @@ namespace MobileAppMvvm
             {
                 cfg.CreateMap<Document, DocumentViewModel>().ReverseMap();
                 cfg.CreateMap<DocumentItem, DocumentItemViewModel>();
-                cfg.CreateMap<Article, Article>();
+                // An article edit fills only the edited members: the stored row keeps those the
+                // edit leaves empty (null, or a zero amount). The key is no amount, so the edited
+                // row still replaces the stored one.
+                cfg.CreateMap<Article, Article>()
+                    .ForAllMembers(member => member.Condition((source, destination, value) => value != null && !Equals(value, 0m)));
             });
             return configuration.CreateMapper();
         }

@@ -86,7 +86,7 @@ namespace MobileAppMvvm.Tests
         public void EditArticle_ChangesTheServerAndTheLocalDatabase_OnlyWithThePermission()
         {
             var app = new AppDriver();
-            var list = OpenArticles(app);
+            var list = OpenArticles(app, s => s.SyncOptionalDeliveryCode = true);
 
             var line = app.Lines.Length;
             app.Execute(list.ItemTapped, list.Items.Single(a => a.Symbol == "TASMA-50"));
@@ -106,7 +106,15 @@ namespace MobileAppMvvm.Tests
             var stored = app.Server.Data.Articles.Single(a => a.Symbol == "TASMA-50");
             Assert.Equal(("Taśma pakowa 48 mm", "5901234000154", "C-01", "4"), (stored.Name, stored.PrimaryBarcode, stored.Location, stored.GroupId));
             using (var articles = new ArticlesContext())
-                Assert.Equal("Taśma pakowa 48 mm", articles.Articles.Single(a => a.Symbol == "TASMA-50").Name);
+            {
+                var local = articles.Articles.Single(a => a.Symbol == "TASMA-50");
+                Assert.Equal(("Taśma pakowa 48 mm", "DST-TASMA-50", "szt"), (local.Name, local.SupplierSymbol, local.UnitOfMeasure));
+            }
+            // The edit left an extra barcode without a value and fields without one: the search still works.
+            list = app.PageModel<ArticleListPageModel>();
+            Search(app, list, "KOLEK", "KOLEK-8");
+            Search(app, list, "pakowa 48", "TASMA-50");
+            Search(app, list, "DST-TASMA", "TASMA-50");
 
             Settings(app, s => s.UPS_CanEditArticle = false);
             list = app.PageModel<ArticleListPageModel>();
@@ -118,7 +126,7 @@ namespace MobileAppMvvm.Tests
         public void CreateArticle_AddsItOnTheServerAndLocally_AndAnUnknownCodeStartsIt()
         {
             var app = new AppDriver();
-            var list = OpenArticles(app);
+            var list = OpenArticles(app, s => s.ShowStockBiggerThanZero = false);
 
             app.Execute(list.AddArticle);
             var page = app.PageModel<ArticleDetailPageModel>();
@@ -128,6 +136,9 @@ namespace MobileAppMvvm.Tests
             Assert.Equal("Lina 10 m", app.Server.Data.Articles.Single(a => a.Symbol == "LINA-10").Name);
             using (var articles = new ArticlesContext())
                 Assert.Equal("5901234000147", articles.Articles.Single(a => a.Symbol == "LINA-10").PrimaryBarcode);
+            list = app.PageModel<ArticleListPageModel>();
+            Search(app, list, "lina", "LINA-10");
+            Search(app, list, "KOLEK", "KOLEK-8");
 
             app.Back();
             app.Execute(app.PageModel<StartPageModel>().ShowDocuments);

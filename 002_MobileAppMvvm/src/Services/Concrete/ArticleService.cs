@@ -51,7 +51,7 @@ namespace MobileAppMvvm.Services.Concrete
                 throw new Exception("Nie zsynchronizowano bazy artykułów");
             }
             var articleDeliveryStocks = (from stocks in _articlesContext.ArticleDeliveryStocks.AsNoTracking().AsEnumerable()
-                    where stocks.ArticleSymbol.Contains(symbol, StringComparison.OrdinalIgnoreCase)
+                    where ExtensionMethods.Contains(stocks.ArticleSymbol, symbol, StringComparison.OrdinalIgnoreCase)
                     orderby stocks.WarehauseDeliveryDate
                     select stocks)
                 .AsEnumerable();
@@ -66,7 +66,7 @@ namespace MobileAppMvvm.Services.Concrete
                 throw new Exception("Nie zsynchronizowano bazy artykułów");
             }
             var articles = (from article in _articlesContext.ArticleDeliveryStocks.AsNoTracking().AsEnumerable()
-                where article.DeliveryCode.Contains(deliveryCode, StringComparison.OrdinalIgnoreCase)
+                where ExtensionMethods.Contains(article.DeliveryCode, deliveryCode, StringComparison.OrdinalIgnoreCase)
                 select article).AsEnumerable();
             return Task.FromResult(articles);
         }
@@ -98,13 +98,13 @@ namespace MobileAppMvvm.Services.Concrete
                     // articles. The result is lazy and runs on each enumeration.
                     articles = (from article in _articlesContext.Articles.AsNoTracking().AsEnumerable()
                             where
-                            article.PrimaryBarcode.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Name.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Symbol.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Location.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Location2.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Location3.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.SupplierSymbol.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.PrimaryBarcode, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Name, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Symbol, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Location, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Location2, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Location3, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.SupplierSymbol, searchQuery, StringComparison.OrdinalIgnoreCase) ||
                             articleIds.Contains(article.Symbol)
                             orderby prop.GetValue(article)
                             select article).AsEnumerable();
@@ -113,13 +113,13 @@ namespace MobileAppMvvm.Services.Concrete
                 {
                     articles = (from article in _articlesContext.Articles.AsNoTracking().AsEnumerable()
                             where
-                            article.PrimaryBarcode.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Name.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Symbol.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Location.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Location2.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Location3.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.SupplierSymbol.Contains(searchQuery, StringComparison.OrdinalIgnoreCase)
+                            ExtensionMethods.Contains(article.PrimaryBarcode, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Name, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Symbol, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Location, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Location2, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Location3, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.SupplierSymbol, searchQuery, StringComparison.OrdinalIgnoreCase)
                             orderby prop.GetValue(article)
                             select article).AsEnumerable();
                 }
@@ -138,13 +138,13 @@ namespace MobileAppMvvm.Services.Concrete
 
                     articles = (from article in _articlesContext.Articles.AsNoTracking().AsEnumerable()
                             where
-                            article.PrimaryBarcode.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Name.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Symbol.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Location.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Location2.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Location3.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.SupplierSymbol.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.PrimaryBarcode, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Name, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Symbol, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Location, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Location2, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Location3, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.SupplierSymbol, searchQuery, StringComparison.OrdinalIgnoreCase) ||
                             articleIds.Contains(article.Symbol)
                             orderby prop.GetValue(article)
                             select article).AsEnumerable();
@@ -153,13 +153,13 @@ namespace MobileAppMvvm.Services.Concrete
                 {
                     articles = (from article in _articlesContext.Articles.AsNoTracking().AsEnumerable()
                             where
-                            article.PrimaryBarcode.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Name.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Symbol.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Location.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Location2.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.Location3.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) ||
-                            article.SupplierSymbol.Contains(searchQuery, StringComparison.OrdinalIgnoreCase)
+                            ExtensionMethods.Contains(article.PrimaryBarcode, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Name, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Symbol, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Location, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Location2, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.Location3, searchQuery, StringComparison.OrdinalIgnoreCase) ||
+                            ExtensionMethods.Contains(article.SupplierSymbol, searchQuery, StringComparison.OrdinalIgnoreCase)
                             orderby prop.GetValue(article)
                             select article).AsEnumerable();
                 }
@@ -746,7 +746,7 @@ namespace MobileAppMvvm.Services.Concrete
             {
                 articleId = (from article in _articlesContext.ArticleBarcodes.AsNoTracking().AsEnumerable()
                     where
-                    article.Value.Contains(searchQuery, StringComparison.OrdinalIgnoreCase)
+                    ExtensionMethods.Contains(article.Value, searchQuery, StringComparison.OrdinalIgnoreCase)
                     select article.ArticleId)
                     .ToList();
             }

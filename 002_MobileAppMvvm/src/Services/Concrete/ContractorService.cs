@@ -30,7 +30,7 @@ namespace MobileAppMvvm.Services.Concrete
             if (_appSettings.LastSynchronizationContractors == default(DateTime))
                 throw new Exception("Nie zsynchronizowano bazy kontrahentów");
 
-            return _contractorsContext.Contractors.AsNoTracking().AsEnumerable().Where(x => x.Name.Contains(searchQuery, StringComparison.OrdinalIgnoreCase) || x.NIP.Contains(searchQuery, StringComparison.OrdinalIgnoreCase));
+            return _contractorsContext.Contractors.AsNoTracking().AsEnumerable().Where(x => ExtensionMethods.Contains(x.Name, searchQuery, StringComparison.OrdinalIgnoreCase) || ExtensionMethods.Contains(x.NIP, searchQuery, StringComparison.OrdinalIgnoreCase));
         }
     }
 }
