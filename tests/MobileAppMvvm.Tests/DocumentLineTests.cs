@@ -140,10 +140,12 @@ namespace MobileAppMvvm.Tests
             app.Run(() => ZXing.Net.Mobile.Forms.ZXingScannerView.Camera.Show(Klej));
             app.WaitFor(() => Line(page, "KLEJ-01").Quantity == 2, "the scan undone by the camera");
 
+            var line = app.Lines.Length;
             app.Execute(page.ToggleKeyboard);
-            Assert.Equal("keyboard shown", app.Lines.Last());
+            Assert.Equal(new[] { "keyboard shown" }, app.Lines.Skip(line).Where(l => l.StartsWith("keyboard")));
+            line = app.Lines.Length;
             app.Execute(page.ToggleKeyboard);
-            Assert.Equal("keyboard hidden", app.Lines.Last());
+            Assert.Equal(new[] { "keyboard hidden" }, app.Lines.Skip(line).Where(l => l.StartsWith("keyboard")));
 
             app.Execute(page.Send);
             app.Answer("Czy na pewno chcesz wysłać dokument?", "Tak");
