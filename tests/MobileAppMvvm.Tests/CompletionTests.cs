@@ -53,6 +53,25 @@ namespace MobileAppMvvm.Tests
         }
 
         [Fact]
+        public void RwAlone_BeforeTheFirstOrderSync_ListIsEmptyToASearch_AndItsSyncFetchesTheOrders()
+        {
+            var app = new AppDriver();
+            var start = app.LogIn();
+            DocumentTests.Settings(app, s => { s.SynchronizeZK = false; s.SynchronizeZD = false; s.SynchronizeRW_K = true; });
+            app.Execute(start.ShowDocuments);
+            app.Execute(app.Shows<DocumentsPageModel>("Dokumenty").ShowCompletionDocuments);
+            app.Execute(app.PageModel<CompletionDocumentsPageModel>().ShowCompletionDocuments, DocumentType.RW_K);
+            var list = app.PageModel<CompletionListPageModel>();
+
+            app.Run(() => list.Input = "RW");
+            System.Threading.Thread.Sleep(1000);
+            app.WaitFor(() => !list.IsLoading && list.Items.Count == 0, "the empty search");
+            app.Execute(list.SynchronizeOrders);
+            app.Answer("Synchronizacja zakończona", "Ok");
+            app.WaitFor(() => list.Items.Select(d => d.Id).SequenceEqual(new[] { "RW 4/2026" }), "the synchronised order");
+        }
+
+        [Fact]
         public void OrderList_SearchesSortsSelectsAndDeletesFromTheRowMenu()
         {
             var app = new AppDriver();
@@ -226,8 +245,9 @@ namespace MobileAppMvvm.Tests
         public void OrderPage_DeletesTheOrder_AndRefreshesStocks()
         {
             var app = new AppDriver();
-            var list = app.OpenOrders(DocumentType.ZK);
+            var list = app.OpenOrders(DocumentType.ZK, s => s.SortDocItemsBy = Models.SortDocItems.NameDesc);
             var page = Open(app, list, "ZK 1/2026");
+            Assert.Equal(new[] { "SRUBA-M6", "KLEJ-01" }, page.Items.Select(i => i.Article.Symbol));
 
             app.Run(() => app.Server.Data.Articles.Single(a => a.Symbol == "SRUBA-M6").Stocks["MAG"] = 77);
             app.Execute(page.SynchronizeStocks);
@@ -242,12 +262,13 @@ namespace MobileAppMvvm.Tests
         public void SeveralOrders_ArePickedTogether_AndSent()
         {
             var app = new AppDriver();
-            var list = app.OpenOrders(DocumentType.ZK);
+            var list = app.OpenOrders(DocumentType.ZK, s => s.SortDocItemsBy = Models.SortDocItems.Name);
             app.Execute(list.SelectAll);
             app.Execute(list.OpenManyDocument);
             app.Answer("Czy chcesz otworzyć wszystkie zaznaczone elementy? (2)", "Tak");
             var page = app.PageModel<CompletionManyDocumentsDetailPageModel>();
             app.WaitFor(() => page.Items.Count == 4, "the lines of both orders");
+            Assert.Equal(new[] { "FARBA-B", "KLEJ-01", "PEDZEL-50", "SRUBA-M6" }, page.Items.Select(i => i.Article.Symbol));
 
             app.Run(() => page.Barcode = Farba);
             app.Execute(page.BarcodeCompleted);

@@ -3,10 +3,16 @@ using Microsoft.EntityFrameworkCore;
 
 namespace MobileAppMvvm.DAL
 {
-    /// <summary>Orders.db: the orders to complete, with their lines, as the server sends them.</summary>
+    /// <summary>
+    /// Orders.db: the orders to complete, with their lines, as the server sends them; empty
+    /// until the first order synchronisation.
+    /// </summary>
     public class OrdersContext : LocalDbContext
     {
-        public OrdersContext() : base("Orders.db") { }
+        public OrdersContext() : base("Orders.db")
+        {
+            Database.EnsureCreated();
+        }
 
         public DbSet<Document> Documents { get; set; }
         public DbSet<DocumentItem> Items { get; set; }

@@ -380,6 +380,17 @@ namespace MobileAppMvvm.Helpers
             }
         }
         /// <summary>
+        /// The lines in the order the setting names: by the article property of its name (less
+        /// "Desc"), ascending for the even values and descending for the odd ones.
+        /// </summary>
+        public static IEnumerable<DocumentItem> SortBy(this IEnumerable<DocumentItem> items, SortDocItems sort)
+        {
+            var prop = typeof(Article).GetProperty(sort.ToString().Replace("Desc", ""));
+            return (int)sort % 2 == 0
+                ? items.OrderBy(item => prop.GetValue(item.Article))
+                : items.OrderByDescending(item => prop.GetValue(item.Article));
+        }
+        /// <summary>
         /// Yields every dbDocument position, but stamps them with this document's Id.
         /// </summary>
         public static IEnumerable<DocumentItem> GetCompletedItems(this Document document, Document dbDocument)

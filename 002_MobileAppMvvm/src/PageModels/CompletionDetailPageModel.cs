@@ -805,7 +805,7 @@ namespace MobileAppMvvm.PageModels
                     // The list holds only the missing items: the order's lines compared with what
                     // the document already contains. It is rebuilt after every add, so picked
                     // lines drop out.
-                    Items = _mapper.Map<ObservableCollection<DocumentItemViewModel>>(order.GetLackItems(document));
+                    Items = _mapper.Map<ObservableCollection<DocumentItemViewModel>>(order.GetLackItems(document).SortBy(_appSettings.SortDocItemsBy));
                     if (_appSettings.ProxyType == "BaselinkerProxy")
                     {
                         foreach (DocumentItemViewModel docItem in Items)

@@ -687,7 +687,8 @@ namespace MobileAppMvvm.PageModels
             && !_appSettings.SynchronizePA_K
             && !_appSettings.SynchronizeFS_K
             && !_appSettings.SynchronizeFZ_K
-            && !_appSettings.SynchronizeMW_K) {
+            && !_appSettings.SynchronizeMW_K
+            && !_appSettings.SynchronizeRW_K) {
                 await CoreMethods.DisplayAlert("Informacja", "Nie synchronizujesz żadnego typu dokumentów", "ok");
                 return;
             }

@@ -454,7 +454,7 @@ namespace MobileAppMvvm.PageModels
                     }
                     // Items is assigned from the background thread inside Task.Run, so its change
                     // notification is raised off the UI thread.
-                    Items = _mapper.Map<ObservableCollection<DocumentItemViewModel>>(ItemsHelper);
+                    Items = _mapper.Map<ObservableCollection<DocumentItemViewModel>>(ItemsHelper.SortBy(_appSettings.SortDocItemsBy));
                     _userDialogs.HideLoading();
                 });
             }

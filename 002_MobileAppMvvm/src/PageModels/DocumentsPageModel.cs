@@ -137,7 +137,8 @@ namespace MobileAppMvvm.PageModels
                         if (_settings.SynchronizePZ_K || _settings.SynchronizeWZ_K ||
                             _settings.SynchronizeZD || _settings.SynchronizeZK ||
                             _settings.SynchronizeFS_K || _settings.SynchronizePA_K ||
-                            _settings.SynchronizeFZ_K || _settings.SynchronizeMW_K)
+                            _settings.SynchronizeFZ_K || _settings.SynchronizeMW_K ||
+                            _settings.SynchronizeRW_K)
                             CoreMethods.PushPageModel<CompletionDocumentsPageModel>(true);
                         else
                             CoreMethods.DisplayAlert("Informacja",
