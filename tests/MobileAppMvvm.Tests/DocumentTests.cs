@@ -217,6 +217,8 @@ namespace MobileAppMvvm.Tests
 
             app.WaitFor(() => Stored(app, "MM 1/" + Year).WarehouseOut == "MAG2", "the warehouses");
             Assert.Equal("MAG", Stored(app, "MM 1/" + Year).WarehouseIn);
+            app.Toolbar("Pokaż magazyny");
+            app.Answer("Magazyn wejściowy:\nMAG\n Magazyn wyjściowy:\nMAG2", "ok");
         }
 
         [Fact]

@@ -159,6 +159,22 @@ namespace MobileAppMvvm.Tests
             app.Back();
             app.Execute(settings.ShowSynchronizationSettings);
             app.PageModel<SynchronizationSettingsPageModel>();
+            app.Back();
+
+            app.Run(() => ((Pages.UserControls.BigButton.NavigationButton)app.CurrentPage.FindByName("CustomSetBtn")).Command.Execute(null));
+            app.Shows<CustomSettingsPageModel>("Ustawienia własne");
+            app.Run(() =>
+            {
+                var addresses = AppDriver.Descendants(app.CurrentPage).OfType<Xamarin.Forms.Entry>().ToArray();
+                addresses[0].Text = " 127.0.0. 1";
+                addresses[1].Text = "local host ";
+            });
+            app.Toolbar("Zapisz");
+            app.Answer("Zapisano", "Ok");
+            app.PageModel<SettingsPageModel>();
+            var stored = File.ReadAllText(Path.Combine(app.Files, "AppSettings.json"));
+            Assert.Contains("\"InternalServerAddress\":\"127.0.0.1\"", stored);
+            Assert.Contains("\"ExternalServerAddress\":\"localhost\"", stored);
         }
     }
 }

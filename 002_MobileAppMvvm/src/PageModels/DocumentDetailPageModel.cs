@@ -322,22 +322,19 @@ namespace MobileAppMvvm.PageModels
             }
 
 
-            // The "Zmień magazyny" toolbar item is kept only for MM documents or when the
-            // BaselinkerProxy proxy is used. Items are matched by their display text, so renaming
-            // them in the page markup breaks this.
+            // The "Zmień magazyny" and "Pokaż magazyny" toolbar items are kept only for MM
+            // documents or when the BaselinkerProxy proxy is used. Items are matched by their
+            // display text, so renaming them in the page markup breaks this.
             if (_document.Type != DocumentType.MM && _appSettings.ProxyType != "BaselinkerProxy")
             {
-                var toolbarItem = CurrentPage.ToolbarItems.SingleOrDefault(x => x.Text == "Zmień magazyny");
-                if (toolbarItem != null)
+                foreach (var toolbarItem in CurrentPage.ToolbarItems.Where(x => x.Text == "Zmień magazyny" || x.Text == "Pokaż magazyny").ToList())
                     CurrentPage.ToolbarItems.Remove(toolbarItem);
             }
 
-            // A document that has been sent loses both the warehouse change item and the send
-            // item.
+            // A document that has been sent loses both warehouse items and the send item.
             if (_document.IsSent)
             {
-                var toolbarItem = CurrentPage.ToolbarItems.SingleOrDefault(x => x.Text == "Zmień magazyny");
-                if (toolbarItem != null)
+                foreach (var toolbarItem in CurrentPage.ToolbarItems.Where(x => x.Text == "Zmień magazyny" || x.Text == "Pokaż magazyny").ToList())
                     CurrentPage.ToolbarItems.Remove(toolbarItem);
 
                 var toolbarItem1 = CurrentPage.ToolbarItems.SingleOrDefault(x => x.Text == "Wyślij");

@@ -8,7 +8,7 @@ namespace MobileAppMvvm.Pages
     {
         public CustomSettingsPage()
         {
-            // Builds the label declared in XAML; without it the page stays empty.
+            // Builds the address entries declared in XAML; without it the page stays empty.
             InitializeComponent();
         }
     }
