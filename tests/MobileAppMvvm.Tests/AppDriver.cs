@@ -27,7 +27,9 @@ namespace MobileAppMvvm.Tests
 
         public override void After(System.Reflection.MethodInfo methodUnderTest)
         {
-            Host.Run(() => { });
+            // The looper runs what the test left queued first, if the test started the app.
+            if (Screen.Lines.Count > _firstLine)
+                Host.Run(() => { });
             var exception = Screen.Lines.Skip(_firstLine).FirstOrDefault(l => l.StartsWith("unhandled exception on the main thread"));
             Assert.True(exception == null, exception);
         }
