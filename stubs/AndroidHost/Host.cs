@@ -47,8 +47,12 @@ namespace AndroidHost
         /// </summary>
         public static void Start(string sandbox)
         {
-            if (Directory.Exists(sandbox))
-                Directory.Delete(sandbox, true);
+            // A late write of the app this one replaces may still land in the folder: try again.
+            for (var tries = 0; Directory.Exists(sandbox); tries++)
+            {
+                try { Directory.Delete(sandbox, true); }
+                catch (IOException) when (tries < 20) { Thread.Sleep(50); }
+            }
             Prepare(sandbox);
             if (_looperThread == null)
             {

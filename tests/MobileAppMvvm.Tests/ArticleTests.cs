@@ -42,6 +42,13 @@ namespace MobileAppMvvm.Tests
             app.WaitFor(() => Symbols(list)?.SequenceEqual(expected) == true, "the articles " + string.Join(",", expected) + " for " + text);
         }
 
+        /// <summary>The list, once it has appeared again after this line and reloaded its articles.</summary>
+        private static ArticleListPageModel Reloaded(AppDriver app, int line)
+        {
+            app.WaitFor(() => app.Lines.Skip(line).SkipWhile(l => !l.StartsWith("page shown: Lista towarów")).Contains("loading hidden"), "the list reloaded");
+            return app.PageModel<ArticleListPageModel>();
+        }
+
         [Fact]
         public void ArticleList_IsSortedAndSearchedByEveryField_AndHidesEmptyStock()
         {
@@ -111,7 +118,7 @@ namespace MobileAppMvvm.Tests
                 Assert.Equal(("Taśma pakowa 48 mm", "DST-TASMA-50", "szt"), (local.Name, local.SupplierSymbol, local.UnitOfMeasure));
             }
             // The edit left an extra barcode without a value and fields without one: the search still works.
-            list = app.PageModel<ArticleListPageModel>();
+            list = Reloaded(app, line);
             Search(app, list, "KOLEK", "KOLEK-8");
             Search(app, list, "pakowa 48", "TASMA-50");
             Search(app, list, "DST-TASMA", "TASMA-50");
@@ -128,6 +135,7 @@ namespace MobileAppMvvm.Tests
             var app = new AppDriver();
             var list = OpenArticles(app, s => s.ShowStockBiggerThanZero = false);
 
+            var line = app.Lines.Length;
             app.Execute(list.AddArticle);
             var page = app.PageModel<ArticleDetailPageModel>();
             app.Run(() => { page.Symbol = "LINA-10"; page.Name = "Lina 10 m"; page.Barcode = "5901234000147"; page.Index = 3; });
@@ -136,7 +144,7 @@ namespace MobileAppMvvm.Tests
             Assert.Equal("Lina 10 m", app.Server.Data.Articles.Single(a => a.Symbol == "LINA-10").Name);
             using (var articles = new ArticlesContext())
                 Assert.Equal("5901234000147", articles.Articles.Single(a => a.Symbol == "LINA-10").PrimaryBarcode);
-            list = app.PageModel<ArticleListPageModel>();
+            list = Reloaded(app, line);
             Search(app, list, "lina", "LINA-10");
             Search(app, list, "KOLEK", "KOLEK-8");
 

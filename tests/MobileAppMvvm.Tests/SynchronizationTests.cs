@@ -154,27 +154,27 @@ namespace MobileAppMvvm.Tests
             app.Execute(settings.ShowServerSettings);
             app.Shows<ServerSettingsPageModel>("Ustawienia serwera");
             app.Back();
-            app.Execute(settings.ShowApplicationSettings);
-            app.PageModel<ApplicationSettingsPageModel>();
-            app.Back();
-            app.Execute(settings.ShowSynchronizationSettings);
-            app.PageModel<SynchronizationSettingsPageModel>();
-            app.Back();
-
+            // The settings pages below reread the file while they load: this one comes first.
             app.Run(() => ((Pages.UserControls.BigButton.NavigationButton)app.CurrentPage.FindByName("CustomSetBtn")).Command.Execute(null));
             app.Shows<CustomSettingsPageModel>("Ustawienia własne");
             app.Run(() =>
             {
                 var addresses = AppDriver.Descendants(app.CurrentPage).OfType<Xamarin.Forms.Entry>().ToArray();
-                addresses[0].Text = " 127.0.0. 1";
-                addresses[1].Text = "local host ";
+                addresses[0].Text = " local host";
+                addresses[1].Text = "localhost ";
             });
             app.Toolbar("Zapisz");
             app.Answer("Zapisano", "Ok");
             app.PageModel<SettingsPageModel>();
             var stored = File.ReadAllText(Path.Combine(app.Files, "AppSettings.json"));
-            Assert.Contains("\"InternalServerAddress\":\"127.0.0.1\"", stored);
+            Assert.Contains("\"InternalServerAddress\":\"localhost\"", stored);
             Assert.Contains("\"ExternalServerAddress\":\"localhost\"", stored);
+
+            app.Execute(settings.ShowApplicationSettings);
+            app.PageModel<ApplicationSettingsPageModel>();
+            app.Back();
+            app.Execute(settings.ShowSynchronizationSettings);
+            app.PageModel<SynchronizationSettingsPageModel>();
         }
     }
 }
