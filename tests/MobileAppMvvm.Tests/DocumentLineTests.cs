@@ -126,17 +126,18 @@ namespace MobileAppMvvm.Tests
             app.Click(app.Popup<CancelScanningPopup>(), "Anuluj");
             Scan(app, page, Klej);
             app.WaitFor(() => Line(page, "KLEJ-01").Quantity == 2, "a normal scan after Anuluj");
-            app.Execute(page.Cancel);
-            undo = app.Popup<CancelScanningPopup>();
-            app.Run(() => ((IButtonController)undo.FindByName("CameraBtn")).SendClicked());
-            app.PageModel<ScannerPageModel>();
+            void CameraFromUndo()
+            {
+                app.Execute(page.Cancel);
+                var popup = app.Popup<CancelScanningPopup>();
+                app.Run(() => ((IButtonController)popup.FindByName("CameraBtn")).SendClicked());
+                app.PageModel<ScannerPageModel>();
+            }
+            CameraFromUndo();
             app.Back();
             Scan(app, app.PageModel<DocumentDetailPageModel>(), Klej);
             app.WaitFor(() => Line(page, "KLEJ-01").Quantity == 3, "a normal scan after the camera left without a code");
-            app.Execute(page.Cancel);
-            undo = app.Popup<CancelScanningPopup>();
-            app.Run(() => ((IButtonController)undo.FindByName("CameraBtn")).SendClicked());
-            app.PageModel<ScannerPageModel>();
+            CameraFromUndo();
             app.Run(() => ZXing.Net.Mobile.Forms.ZXingScannerView.Camera.Show(Klej));
             app.WaitFor(() => Line(page, "KLEJ-01").Quantity == 2, "the scan undone by the camera");
 
