@@ -117,16 +117,29 @@ namespace MobileAppMvvm.Tests
                 var local = articles.Articles.Single(a => a.Symbol == "TASMA-50");
                 Assert.Equal(("Taśma pakowa 48 mm", "DST-TASMA-50", "szt"), (local.Name, local.SupplierSymbol, local.UnitOfMeasure));
             }
-            // The edit left an extra barcode without a value and fields without one: the search still works.
+            // The edit left an extra barcode without a value and fields without one: the search, and a scan below, still work.
             list = Reloaded(app, line);
             Search(app, list, "KOLEK", "KOLEK-8");
             Search(app, list, "pakowa 48", "TASMA-50");
             Search(app, list, "DST-TASMA", "TASMA-50");
 
-            Settings(app, s => s.UPS_CanEditArticle = false);
+            Settings(app, s => { s.UPS_CanEditArticle = false; s.ShowDetails = true; });
             list = app.PageModel<ArticleListPageModel>();
             app.Execute(list.ItemTapped, list.Items.First());
             app.Answer("Nie masz uprawnień do edycji towarów i drukowania etykiet", "ok");
+
+            // A scan finds an article by its own barcode and by its extra barcode.
+            app.Back();
+            app.Execute(app.PageModel<StartPageModel>().ShowDocuments);
+            app.Execute(app.Shows<DocumentsPageModel>("Dokumenty").ShowDocumentList, DocumentType.INW);
+            app.Execute(app.PageModel<DocumentListPageModel>().CreateDocument);
+            var document = app.PageModel<DocumentDetailPageModel>();
+            foreach (var code in new[] { Klej, "2000000000015" })
+            {
+                Scan(app, document, code);
+                app.Click(app.Popup<ArticleDetails>(), "OK");
+            }
+            app.WaitFor(() => Shown(document).SequenceEqual(new[] { 2m }), "both scans on the KLEJ-01 line");
         }
 
         [Fact]

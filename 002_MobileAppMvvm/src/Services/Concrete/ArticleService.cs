@@ -757,7 +757,7 @@ namespace MobileAppMvvm.Services.Concrete
         private string GetArticleIdsByOptionalBarcodeEqual(string searchQuery)
         {
             var articleId = _articlesContext.ArticleBarcodes.AsNoTracking().AsEnumerable()
-                .SingleOrDefault(x => x.Value.Equals(searchQuery,StringComparison.OrdinalIgnoreCase))?.ArticleId;
+                .SingleOrDefault(x => string.Equals(x.Value, searchQuery, StringComparison.OrdinalIgnoreCase))?.ArticleId;
             return articleId;
         }
 
