@@ -99,6 +99,8 @@ namespace Android.Content.Res
         public string FileDescriptor { get; }
         public long StartOffset => 0;
         public long Length { get; }
+
+        public void Close() { }
     }
 }
 

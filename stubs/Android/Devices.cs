@@ -59,11 +59,20 @@ namespace Android.Media
 
         public event EventHandler Prepared;
 
+        public event EventHandler Completion;
+
         public void SetDataSource(string fileDescriptor, long offset, long length) => _source = fileDescriptor;
 
         public void Prepare() => Prepared?.Invoke(this, EventArgs.Empty);
 
-        public void Start() => Screen.Print("sound: " + Path.GetFileName(_source));
+        /// <summary>The sound plays at once: it prints, and the player completes.</summary>
+        public void Start()
+        {
+            Screen.Print("sound: " + Path.GetFileName(_source));
+            Completion?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void Release() => _source = null;
     }
 }
 
@@ -101,9 +110,13 @@ namespace Android.Bluetooth
         public BluetoothSocket CreateRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
     }
 
-    /// <summary>A serial link to the device: what is written lands in device/printer-ADDRESS.txt.</summary>
+    /// <summary>
+    /// A serial link to the device: what is written lands in device/printer-ADDRESS.txt. A device
+    /// takes one link at a time: it refuses a connection while another is open.
+    /// </summary>
     public class BluetoothSocket
     {
+        private static readonly HashSet<string> Linked = new HashSet<string>();
         private readonly BluetoothDevice _device;
 
         internal BluetoothSocket(BluetoothDevice device) => _device = device;
@@ -112,10 +125,18 @@ namespace Android.Bluetooth
         public Stream OutputStream { get; private set; }
 
         public void Connect()
-            => OutputStream = new FileStream(Sandbox.DevicePath("printer-" + _device.Address.Replace(":", "") + ".txt"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite, bufferSize: 1);
+        {
+            lock (Linked)
+                if (!Linked.Add(_device.Address))
+                    throw new IOException("read failed, socket might closed or timeout");
+            OutputStream = new FileStream(Sandbox.DevicePath("printer-" + _device.Address.Replace(":", "") + ".txt"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite, bufferSize: 1);
+        }
 
         public void Close()
         {
+            if (OutputStream != null)
+                lock (Linked)
+                    Linked.Remove(_device.Address);
             OutputStream?.Dispose();
             OutputStream = null;
         }

@@ -20,6 +20,17 @@ namespace MobileAppMvvm.Tests
         }
 
         [Fact]
+        public void RestGetOperations_NameEveryParameterInTheirAddress()
+        {
+            foreach (var operation in typeof(CommonM.Interfaces.IService).GetMethods())
+            {
+                var get = (System.ServiceModel.Web.WebGetAttribute)Attribute.GetCustomAttribute(operation, typeof(System.ServiceModel.Web.WebGetAttribute));
+                foreach (var parameter in get == null ? new System.Reflection.ParameterInfo[0] : operation.GetParameters())
+                    Assert.Contains("{" + parameter.Name + "}", get.UriTemplate);
+            }
+        }
+
+        [Fact]
         public void Ean13_AddsTheCheckDigit_AndRejectsBadInput()
         {
             Assert.Equal(7, EAN13.Checksum("590123412345"));

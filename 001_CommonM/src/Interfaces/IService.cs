@@ -18,7 +18,7 @@ namespace CommonM.Interfaces
         /// serialization.
         /// </summary>
         [OperationContract]
-        [WebGet(UriTemplate = "articles")]
+        [WebGet(UriTemplate = "articles?warehouseName={warehouseName}&isSyncOptionalDeliveryCode={isSyncOptionalDeliveryCode}")]
         System.IO.Stream getArticles(string warehouseName, Boolean isSyncOptionalDeliveryCode);
 
         /// <summary>
@@ -28,11 +28,11 @@ namespace CommonM.Interfaces
         byte[] getItemImage(string symbol);
 
         [OperationContract]
-        [WebGet(UriTemplate = "complete")]
+        [WebGet(UriTemplate = "complete?warehouseName={warehouseName}&isSyncOptionalDeliveryCode={isSyncOptionalDeliveryCode}&symbolComplete={symbolComplete}&numerZewnetrzny={numerZewnetrzny}")]
         System.IO.Stream getCompleteBySymbol(string warehouseName, Boolean isSyncOptionalDeliveryCode, string symbolComplete, string numerZewnetrzny);
 
         [OperationContract]
-        [WebGet(UriTemplate = "additionalServices")]
+        [WebGet(UriTemplate = "additionalServices?numerZewnetrzny={numerZewnetrzny}")]
         System.IO.Stream getAdditionalServices(string numerZewnetrzny);
 
         /// <summary>
@@ -40,11 +40,11 @@ namespace CommonM.Interfaces
         /// operation needs such a converter.
         /// </summary>
         [OperationContract]
-        [WebGet(UriTemplate = "orders")]
+        [WebGet(UriTemplate = "orders?types={types}&flag={flag}&warehouseName={warehouseName}&timeSpan={timeSpan}&IsSyncServicesInOrders={IsSyncServicesInOrders}&loginModel={loginModel}&canGetDeliveryCodeWithOrder={canGetDeliveryCodeWithOrder}&Field1={Field1}&Field2={Field2}")]
         System.IO.Stream getOrders(List<DocumentType> types, Flag flag, string warehouseName, int timeSpan, bool IsSyncServicesInOrders, LoginModel loginModel, bool canGetDeliveryCodeWithOrder, bool Field1, bool Field2);
 
         [OperationContract]
-        [WebGet(UriTemplate = "contractors")]
+        [WebGet(UriTemplate = "contractors?SyncContractorsWithPerson={SyncContractorsWithPerson}")]
         System.IO.Stream getContractors(bool SyncContractorsWithPerson);
 
         [OperationContract]
@@ -216,9 +216,9 @@ namespace CommonM.Interfaces
         Contractor AddOrEditContractor(Contractor contractor, LoginModel loginData);
 
         /// <summary>
-        /// Returns the admin password as a string.
+        /// Checks the given password against the admin password, which never leaves the server.
         /// </summary>
         [OperationContract]
-        string GetAdminPassword();
+        bool CheckAdminPassword(string password);
     }
 }

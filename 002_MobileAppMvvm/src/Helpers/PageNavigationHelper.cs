@@ -37,12 +37,11 @@ namespace MobileAppMvvm.Helpers
             return page != null && await page.DisplayAlert(title, content, "Tak", "Nie");
         }
         /// <summary>
-        /// Last() throws on an empty navigation stack, so the null checks in callers never see an
-        /// empty stack.
+        /// Null on an empty navigation stack, so the callers show nothing.
         /// </summary>
         public static Task<Page> CurrentPage()
         {
-            return Task.FromResult(Application.Current.MainPage.Navigation.NavigationStack.Last());
+            return Task.FromResult(Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault());
         }
 
     }

@@ -63,6 +63,7 @@ namespace MobileAppMvvm.PageModels
         private readonly ISettingsService _settingsService;
 
         private ObservableCollection<string> _groups = new ObservableCollection<string>();
+        private readonly TaskCompletionSource<bool> _groupsLoaded = new TaskCompletionSource<bool>();
 
         private string _name;
 
@@ -417,21 +418,25 @@ namespace MobileAppMvvm.PageModels
                 DependencyService.Get<IAudio>().PlaySound();
                 CoreMethods.PopPageModel(false, true);
             }
+            finally
+            {
+                _groupsLoaded.TrySetResult(true);
+            }
 
         }
 
         /// <summary>
         /// Init is async void and is not awaited, so the group list may still be loading when this
-        /// runs. In that case Groups.Count can be 0 and the "cannot fetch group names" alert
-        /// appears even though loading later succeeds.
+        /// runs; the picker is set only after Init has loaded it.
         /// </summary>
         protected override async void ViewIsAppearing(object sender, EventArgs e)
         {
-            await Task.Run(() =>
+            await Task.Run(async () =>
             {
                 try
                 {
                     _userDialogs.ShowLoading("Ładowanie");
+                    await _groupsLoaded.Task;
                     {
                         // The picker and the alert touch UI elements, so this work is marshalled
                         // back to the main thread from inside Task.Run.

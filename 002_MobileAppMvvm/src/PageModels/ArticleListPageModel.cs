@@ -304,10 +304,17 @@ namespace MobileAppMvvm.PageModels
             base.ViewIsAppearing(sender, e);
             // Each appearance makes a new subscription; ViewIsDisappearing disposes it, so the two
             // must stay paired to avoid duplicate lookups.
+            // Results arrive on a pool thread and are shown on the main thread; a failed lookup
+            // ends the loading and shows its error.
             Subscriber = Stream.Subscribe(items =>
             {
-                Items = items;
-            });
+                Device.BeginInvokeOnMainThread(() => Items = items);
+            }, ex => Device.BeginInvokeOnMainThread(async () =>
+            {
+                IsLoading = false;
+                DependencyService.Get<IAudio>().PlaySound();
+                await CoreMethods.DisplayAlert("Błąd", ex.Message, "Ok");
+            }));
             // The initial load runs directly, without waiting for the throttle.
             await LoadArticles(Barcode);
         }
@@ -425,6 +432,7 @@ namespace MobileAppMvvm.PageModels
             {
                 return new Command(async () =>
                 {
+                    Exception error = null;
                     try
                     {
                         //rotate
@@ -446,22 +454,28 @@ namespace MobileAppMvvm.PageModels
                             if (IsUpdated)
                             {
                                 article.Stock = stock.Stock;
-                                // The update call is not awaited, so the loop does not wait for it
-                                // to finish.
-                                _articleService.UpdateArticleStock(article.Symbol, stock.Stock, CancellationToken.None);
+                                // Each update is awaited, so the reload reads the new values.
+                                await _articleService.UpdateArticleStock(article.Symbol, stock.Stock, CancellationToken.None);
                             }
                         }
 
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
-                        //ignored
+                        error = e;
                     }
                     finally
                     {
-                        // Reloads with the current code so the list shows the new stock values.
+                        // Reloads with the current code so the list shows the new stock values;
+                        // a failed update says so instead of the toast.
                         await ReloadArticles(Barcode);
-                        DependencyService.Get<IMessage>().MakeToast("Zaktualizowano stany magazynowe");
+                        if (error == null)
+                            DependencyService.Get<IMessage>().MakeToast("Zaktualizowano stany magazynowe");
+                        else
+                        {
+                            DependencyService.Get<IAudio>().PlaySound();
+                            await CoreMethods.DisplayAlert("Błąd", error.Message, "Ok");
+                        }
                         RotationDegrees = 0;
                     }
                 });

@@ -113,8 +113,8 @@ namespace MobileAppMvvm.PageModels
                 .Throttle(TimeSpan.FromMilliseconds(500))
                 .Select(_ => Observable.FromAsync(async (cts) =>
                 {
-                    // IsLoading stays true if GetContractors throws, and the error ends the stream
-                    // for this subscription.
+                    // If GetContractors throws, the error ends the stream for this subscription,
+                    // whose error handler ends the loading.
                     IsLoading = true;
                     var contractors = await _contractorService.GetContractors(Input);
                     IsLoading = false;
@@ -127,17 +127,22 @@ namespace MobileAppMvvm.PageModels
         public override void Init(object initData)
         {
             base.Init(initData);
-
-            // Subscribing here makes the search stream live; nothing flows before Init.
-            Subscriber = Stream.Subscribe(items =>
-            {
-                Items = items;
-            });
         }
 
         protected override async void ViewIsAppearing(object sender, EventArgs e)
         {
             base.ViewIsAppearing(sender, e);
+            // Subscribing here makes the search stream live each time the page appears; results
+            // are shown on the main thread, and a failed fetch ends the loading with its error.
+            Subscriber = Stream.Subscribe(items =>
+            {
+                Device.BeginInvokeOnMainThread(() => Items = items);
+            }, ex => Device.BeginInvokeOnMainThread(async () =>
+            {
+                IsLoading = false;
+                DependencyService.Get<MobileAppMvvm.Interfaces.IAudio>().PlaySound();
+                await CoreMethods.DisplayAlert("Błąd", ex.Message, "Ok");
+            }));
             // Runs only when Input is null or empty, so the full list is shown before the user
             // types.
             await LoadContractors(Input);
@@ -148,8 +153,7 @@ namespace MobileAppMvvm.PageModels
         protected override void ViewIsDisappearing(object sender, EventArgs e)
         {
             base.ViewIsDisappearing(sender, e);
-            // Disposing stops the throttled search; Init is what subscribes, so the search does
-            // not resume on its own when the page appears again.
+            // Disposing stops the throttled search; ViewIsAppearing subscribes again.
             Subscriber.Dispose();
         }
 
@@ -181,10 +185,7 @@ namespace MobileAppMvvm.PageModels
             try
             {
                 _userDialogs.ShowLoading("Ładowanie");
-                await Task.Run(async () =>
-                {   
-                    Items = await _contractorService.GetContractors("");
-                });
+                Items = await Task.Run(async () => await _contractorService.GetContractors(""));
 
             }
             catch (Exception exception)

@@ -814,7 +814,7 @@ namespace MobileAppMvvm.PageModels
                     ArticleDeliveryStock location = val;
                     // The location is stored on the article and on the document item, and the list
                     // reloads only after both calls.
-                    if (docItem.Article.Location != location.DeliveryCode && location != null)
+                    if (location != null && docItem.Article.Location != location.DeliveryCode)
                     {
                         await _articleService.UpdateArticleLocation(docItem.Article.Symbol, location.DeliveryCode, System.Threading.CancellationToken.None);
                         await _documentService.ChangeDocumentItemLocation(docItem.Id, location.DeliveryCode, System.Threading.CancellationToken.None);

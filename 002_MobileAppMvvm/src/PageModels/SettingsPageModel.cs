@@ -89,7 +89,7 @@ namespace MobileAppMvvm.PageModels
                     };
                     popup.OnOkClicked += async (se, val) =>
                     {
-                        if (val == _clientService.GetAdminPassword())
+                        if (_clientService.CheckAdminPassword(val))
                             await CoreMethods.PushPageModel<UserPermissionSettingsPageModel>(Settings);
                         else
                         {

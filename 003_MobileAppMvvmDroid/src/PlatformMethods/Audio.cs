@@ -25,7 +25,9 @@ namespace MobileAppMvvm.Droid.PlatformMethods
             {
                 player.Start();
             };
+            player.Completion += (s, e) => player.Release();
             player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
+            fd.Close();
             player.Prepare();
         }
     }

@@ -206,7 +206,7 @@ namespace MobileAppMvvm.Services.Concrete
             {
                 if (e.Message != null)
                 {
-                    if (e.Message.Equals(""))
+                    if (!e.Message.Equals(""))
                     {
                         throw new Exception($"Wystąpił błąd podczas dodawania artykułu. {e.Message}");
                     }
@@ -218,7 +218,7 @@ namespace MobileAppMvvm.Services.Concrete
             {
                 if (e.Message != null)
                 {
-                    if (e.Message.Equals(""))
+                    if (!e.Message.Equals(""))
                     {
                         throw new Exception($"Wystąpił błąd podczas dodawania artykułu. {e.Message}");
                     }
@@ -267,12 +267,15 @@ namespace MobileAppMvvm.Services.Concrete
 
             if (_appSettings.SyncOptionalDeliveryCode)
             {
-                var count = _articlesContext.ArticleBarcodes.AsNoTracking().Count();
-                // The new barcode id is the current row count. With rows 0..4 present the next id
-                // is 5. This only stays unique while ids stay dense from zero.
+                var count = _articlesContext.ArticleBarcodes.AsNoTracking().Select(x => x.Id).DefaultIfEmpty(-1).Max() + 1;
+                // The new barcode id follows the highest stored one, so gaps in the ids do not
+                // collide; a barcode the article already has is not stored twice.
                 var articleBarcode = new ArticleBarcode() {ArticleId = article.Symbol, Value = optionalBarcode, Id = count};
-                _articlesContext.ArticleBarcodes.Add(articleBarcode);
-                await _articlesContext.SaveChangesAsync();
+                if (!_articlesContext.ArticleBarcodes.AsNoTracking().Any(x => x.ArticleId == article.Symbol && x.Value == optionalBarcode))
+                {
+                    _articlesContext.ArticleBarcodes.Add(articleBarcode);
+                    await _articlesContext.SaveChangesAsync();
+                }
             }
                 // The back office is updated only after the local save succeeds. A failure there
                 // leaves the local edit in place.
@@ -375,13 +378,13 @@ namespace MobileAppMvvm.Services.Concrete
             _articlesContext.Articles.Update(article);
             _articlesContext.SaveChanges();
 
-            // The back office call is not awaited. The local location is already saved when the
-            // remote update runs, and its errors are not observed here.
-            _clientService.UpdateLocation(symbol, location, loginData);
+            // The local location is already saved when the remote update runs; its task is handed
+            // back, so the caller sees its errors.
+            var update = _clientService.UpdateLocation(symbol, location, loginData);
 
             if (!token.IsCancellationRequested)
             {
-                return Task.FromResult(true);
+                return update;
             }
 
             return Task.FromCanceled(token);
@@ -642,7 +645,7 @@ namespace MobileAppMvvm.Services.Concrete
                 value.Quantity += quantity;
                 if (DeliveryCode != null)
                 {
-                    if (value.DeliveryCode.Count() > 0)
+                    if (!string.IsNullOrEmpty(value.DeliveryCode))
                     {
                         // Each extra delivery code is appended as another block after a <NextDC>
                         // separator, carrying its own quantity, so one line can hold several
@@ -787,10 +790,17 @@ namespace MobileAppMvvm.Services.Concrete
                 socket.Close();
             }
 
-            // Connect blocks until the link is up or throws. The socket is not closed after
-            // writing.
-            socket.Connect();
-            socket.OutputStream.Write(data, 0, data.Length);
+            // Connect blocks until the link is up or throws. The socket is closed after writing
+            // or a failure, so the printer takes the next connection.
+            try
+            {
+                socket.Connect();
+                socket.OutputStream.Write(data, 0, data.Length);
+            }
+            finally
+            {
+                socket.Close();
+            }
         }
         
         public List<BluetoothDevice> GetPairedDevices()

@@ -70,7 +70,7 @@ namespace MobileAppMvvm.Services.Concrete
                 SendTimeout = TimeSpan.FromSeconds(5.0)
             };
             ClientService.ApplyTransportSecurity(basicHttpBinding, serverAdress);
-            if (System.Net.IPAddress.TryParse(serverAdress, out var _))
+            if (System.Net.IPAddress.TryParse(serverAdress, out var _) || !ClientService.StartsWithHttp(serverAdress))
             {
                 if (ClientService.StartsWithHttp(serverAdress))
                     return new ChannelFactory<IService>(binding: basicHttpBinding, remoteAddress: new EndpointAddress(string.Format("{0}:{1}", serverAdress, this._appSettings.ServerPort))).CreateChannel();
@@ -87,7 +87,7 @@ namespace MobileAppMvvm.Services.Concrete
             IService client = sender.GetClient();
             using (Stream db = client.getArticles(warehouseName, isSyncOptionalDeliveryCode))
             {
-                using (FileStream outputStream = File.OpenWrite(Path.Combine(MobileAppMvvm.Services.Concrete.ClientService.AppDirectory, "Articles.db")))
+                using (FileStream outputStream = File.Create(Path.Combine(MobileAppMvvm.Services.Concrete.ClientService.AppDirectory, "Articles.db")))
                     await sender.WriteDbStream(db, outputStream);
             }
             AppSettings settings = sender._appSettings;
@@ -101,7 +101,7 @@ namespace MobileAppMvvm.Services.Concrete
             IService client = sender.GetClient();
             using (Stream db = client.getContractors(_appSettings.SyncContractorsWithPerson))
             {
-                using (FileStream outputStream = File.OpenWrite(Path.Combine(MobileAppMvvm.Services.Concrete.ClientService.AppDirectory, "Contractors.db")))
+                using (FileStream outputStream = File.Create(Path.Combine(MobileAppMvvm.Services.Concrete.ClientService.AppDirectory, "Contractors.db")))
                     await sender.WriteDbStream(db, outputStream);
             }
             AppSettings settings = sender._appSettings;
@@ -135,7 +135,7 @@ namespace MobileAppMvvm.Services.Concrete
             IService client = sender.GetClient();
             using (Stream orders = client.getOrders(sender.GetDocumentTypes(), flag, sett.MagName, sett.SynchronizeFromDays, sett.IsSyncServicesInOrders, login, sett.CanGetDeliveryCodeWithOrder, sett.BsExtraField1dShow, sett.BsExtraField2dShow))
             {
-                using (FileStream outputStream = File.OpenWrite(Path.Combine(MobileAppMvvm.Services.Concrete.ClientService.AppDirectory, "Orders.db")))
+                using (FileStream outputStream = File.Create(Path.Combine(MobileAppMvvm.Services.Concrete.ClientService.AppDirectory, "Orders.db")))
                     await sender.WriteDbStream(orders, outputStream);
             }
             AppSettings appSettings = sender._appSettings;
@@ -335,6 +335,8 @@ namespace MobileAppMvvm.Services.Concrete
         {
             if (this.GetClientToTest(serverAddress).IsConnectedToServer())
                 this._appSettings.CurrentServerAddress = serverAddress;
+            else
+                throw new EndpointNotFoundException("Nie można połączyć się z serwerem");
             this._appSettings.Save();
         }
 
@@ -358,9 +360,9 @@ namespace MobileAppMvvm.Services.Concrete
             return GetClient().GetCompletationStatuses();
         }
 
-        public string GetAdminPassword()
+        public bool CheckAdminPassword(string password)
         {
-            return GetClient().GetAdminPassword();
+            return GetClient().CheckAdminPassword(password);
         }
 
         public System.Collections.Generic.List<string> GetBranchesName()

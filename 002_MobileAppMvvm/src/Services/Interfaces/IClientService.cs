@@ -55,7 +55,7 @@ namespace MobileAppMvvm.Services.Interfaces
         /// </summary>
         Task<string> AddUserLockedDocument(UserLockedDocument userLockedDocument, bool force = false);
         List<CompletationStatuses> GetCompletationStatuses();
-        string GetAdminPassword();
+        bool CheckAdminPassword(string password);
         byte[] getItemImage(string symbol);
         /// <summary>
         /// This check returns nothing, so a failed check cannot come back as a return value.
