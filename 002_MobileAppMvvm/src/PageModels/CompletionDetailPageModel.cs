@@ -316,7 +316,7 @@ namespace MobileAppMvvm.PageModels
                         PrimaryBarcode = docItem.Article.PrimaryBarcode,
                         Symbol = docItem.Article.Symbol
                     };
-                    ShowDetailsPopup(article);
+                    await ShowDetailsPopup(article);
                 }
                 else
                 {
@@ -341,7 +341,7 @@ namespace MobileAppMvvm.PageModels
                             // the lookup fails. That failure surfaces through the catch below as
                             // an error alert with a sound.
                             var art = await _articleService.GetArticleByBarcode(xs[1]);
-                            ShowDetailsPopup(art, newAmount);
+                            await ShowDetailsPopup(art, newAmount);
                             return;
                         }
                     }
@@ -359,18 +359,18 @@ namespace MobileAppMvvm.PageModels
                             ArticleDeliveryStock articleDeliveryStock = listOfArticlesDelivery.First();
                             // The quantity argument of 0 leaves Amount as it is, so only the
                             // delivery is preset.
-                            ShowDetailsPopup(article, 0, articleDeliveryStock);
+                            await ShowDetailsPopup(article, 0, articleDeliveryStock);
                         }
                         else
                         {
                             article = await _articleService.GetArticleByBarcode(Barcode);
-                            ShowDetailsPopup(article);
+                            await ShowDetailsPopup(article);
                         }
                     }
                     else
                     {
                         article = await _articleService.GetArticleByBarcode(Barcode);
-                        ShowDetailsPopup(article);
+                        await ShowDetailsPopup(article);
                     }
                 }
             }
@@ -456,7 +456,7 @@ namespace MobileAppMvvm.PageModels
             // scans. They go straight to AddArticle, where IsCanceling negates the amount. A
             // failure ends the handler without a message and leaves the page in normal mode, as
             // closing the popup without a code does.
-            cancelPopup.OnBarcodeScanned += (se, o) =>
+            cancelPopup.OnBarcodeScanned += async (se, o) =>
             {
                 Article article = new Article();
                 IsCanceling = true;
@@ -464,21 +464,21 @@ namespace MobileAppMvvm.PageModels
                 {
                     if (_appSettings.SearchArticleForDeliveryCode)
                     {
-                        var listOfArticlesDelivery = _articleService.GetArticleForDelivery(o);
-                        if (listOfArticlesDelivery.Result.Count() == 1)
+                        var listOfArticlesDelivery = await _articleService.GetArticleForDelivery(o);
+                        if (listOfArticlesDelivery.Count() == 1)
                         {
-                            article =  _articleService.GetArticleByBarcode(listOfArticlesDelivery.Result.First().ArticleSymbol).Result;
+                            article = await _articleService.GetArticleByBarcode(listOfArticlesDelivery.First().ArticleSymbol);
                             AddArticle(article, Amount);
                         }
                         else
                         {
-                            article = _articleService.GetArticleByBarcode(o).Result;
+                            article = await _articleService.GetArticleByBarcode(o);
                             AddArticle(article, Amount);
                         }
                     }
                     else
                     {
-                        article = _articleService.GetArticleByBarcode(o).Result;
+                        article = await _articleService.GetArticleByBarcode(o);
                         AddArticle(article, Amount);
                     }
                 }
@@ -498,7 +498,7 @@ namespace MobileAppMvvm.PageModels
         {
             try
             {
-                ClickedPopup(docItem.Article, docItem.Quantity, docItem.PozycjaId);
+                await ClickedPopup(docItem.Article, docItem.Quantity, docItem.PozycjaId);
             }
             catch (Exception ex)
             {
@@ -798,6 +798,7 @@ namespace MobileAppMvvm.PageModels
             {
                 _userDialogs.ShowLoading("Ładowanie");
 
+                ObservableCollection<DocumentItemViewModel> items = null;
                 await Task.Run(async () =>
                 {
                     var order = await _orderService.GetOrderDetails(_document.Id);
@@ -805,10 +806,10 @@ namespace MobileAppMvvm.PageModels
                     // The list holds only the missing items: the order's lines compared with what
                     // the document already contains. It is rebuilt after every add, so picked
                     // lines drop out.
-                    Items = _mapper.Map<ObservableCollection<DocumentItemViewModel>>(order.GetLackItems(document).SortBy(_appSettings.SortDocItemsBy));
+                    items = _mapper.Map<ObservableCollection<DocumentItemViewModel>>(order.GetLackItems(document).SortBy(_appSettings.SortDocItemsBy));
                     if (_appSettings.ProxyType == "BaselinkerProxy")
                     {
-                        foreach (DocumentItemViewModel docItem in Items)
+                        foreach (DocumentItemViewModel docItem in items)
                         {
                             // Item images are built from the article's bytes, only in Baselinker
                             // mode. The stream factory creates a new MemoryStream each time the
@@ -818,11 +819,15 @@ namespace MobileAppMvvm.PageModels
                     }
                     _userDialogs.HideLoading();
                 });
+                // The list is replaced on the main thread.
+                Items = items;
             }
             catch (Exception ex)
             {
                 _userDialogs.HideLoading();
                 await CoreMethods.DisplayAlert("Błąd", ex.Message, "Ok");
+                // A failed load says nothing about what is picked.
+                return;
             }
             finally
             {
@@ -905,6 +910,7 @@ namespace MobileAppMvvm.PageModels
         }
         public Command SynchronizeStocks => new Command(async () =>
        {
+           Exception error = null;
            try
            {
                // The 180-degree rotation is the visual sign that a refresh is running. It is set
@@ -928,19 +934,26 @@ namespace MobileAppMvvm.PageModels
                    }
                }
            }
-           catch (Exception)
+           catch (Exception ex)
            {
+               error = ex;
            }
            finally
            {
-               // The toast and the reload run even when the refresh failed part-way, because the
-               // catch block above does not report anything.
-               DependencyService.Get<IMessage>().MakeToast("Zaktualizowano stany magazynowe");
+               // The reload runs even when the refresh failed part-way; the failure is shown
+               // instead of the toast.
+               if (error == null)
+                   DependencyService.Get<IMessage>().MakeToast("Zaktualizowano stany magazynowe");
+               else
+               {
+                   DependencyService.Get<IAudio>().PlaySound();
+                   await CoreMethods.DisplayAlert("Błąd", error.Message, "Ok");
+               }
                RotationDegrees = 0;
                await LoadItems();
            }
        });
-       private async void ClickedPopup(Article article, decimal amount, int pozycjaId)
+       private async Task ClickedPopup(Article article, decimal amount, int pozycjaId)
         {
             // Tapping a line to pick it requires UserCanCompletedItemTouchIn. Otherwise only a
             // notice is shown.
@@ -958,9 +971,8 @@ namespace MobileAppMvvm.PageModels
                         {
                             deliveryCodesForArticle = await _articleService.GetArticleDeliveryStocks(article.Symbol);
                         });
-                        // This branch starts the popup from the page's Amount, not from the tapped
-                        // item's quantity.
-                        var detailPopup = new ArticleDetailsWithDeliveryCodePopup(article, Amount, _appSettings.AddInInwArticleWithZeroQuantity, string.Empty, deliveryCodesForArticle, _document.Type, _appSettings.ProxyType, null, _appSettings.UseUoMSale, _appSettings.UseUoMPurchase,_appSettings.AddExpirationDateToDeliveryCode, _appSettings.SetMAXDeliveryInNewDoc);
+                        // This branch too starts the popup from the tapped item's quantity.
+                        var detailPopup = new ArticleDetailsWithDeliveryCodePopup(article, amount, _appSettings.AddInInwArticleWithZeroQuantity, string.Empty, deliveryCodesForArticle, _document.Type, _appSettings.ProxyType, null, _appSettings.UseUoMSale, _appSettings.UseUoMPurchase,_appSettings.AddExpirationDateToDeliveryCode, _appSettings.SetMAXDeliveryInNewDoc);
                         detailPopup.OnOkClicked += (se, val) =>
                         {
                             (var q, var DeliveryCode, var result) = val;
@@ -980,10 +992,8 @@ namespace MobileAppMvvm.PageModels
                     }
                     else
                     {
-                        // The tapped item's quantity is converted with Convert.ToInt32, which
-                        // rounds to the nearest even integer on a tie. For example, 2.5 becomes 2
-                        // and 3.5 becomes 4.
-                        var detailPopup = new ArticleDetails(article, Convert.ToInt32(amount), _appSettings.AddInInwArticleWithZeroQuantity, _document.Type, _appSettings.UseUoMSale, _appSettings.UseUoMPurchase);
+                        // The tapped item's quantity is proposed as it is, fractions included.
+                        var detailPopup = new ArticleDetails(article, amount, _appSettings.AddInInwArticleWithZeroQuantity, _document.Type, _appSettings.UseUoMSale, _appSettings.UseUoMPurchase);
                         detailPopup.OnOkClicked += (se, val) =>
                         {
                             (var q, var result) = val;
@@ -1002,7 +1012,7 @@ namespace MobileAppMvvm.PageModels
                 }
                 else
                 {
-                    var detailPopup = new ArticleDetails(article, Convert.ToInt32(amount), _appSettings.AddInInwArticleWithZeroQuantity, _document.Type, _appSettings.UseUoMSale, _appSettings.UseUoMPurchase);
+                    var detailPopup = new ArticleDetails(article, amount, _appSettings.AddInInwArticleWithZeroQuantity, _document.Type, _appSettings.UseUoMSale, _appSettings.UseUoMPurchase);
                     detailPopup.OnOkClicked += (se, val) =>
                     {
                         (var q, var result) = val;
@@ -1024,7 +1034,7 @@ namespace MobileAppMvvm.PageModels
                 await CoreMethods.DisplayAlert("Informacja", "Użytkownik nie ma włączonych uprawnień do kompletacji poprzez kliknięcie w pozycję.", "ok");
             }
         }
-        private async void ShowDetailsPopup(Article article, decimal QuantityFromBarcode = 0, ArticleDeliveryStock delivery = null)
+        private async Task ShowDetailsPopup(Article article, decimal QuantityFromBarcode = 0, ArticleDeliveryStock delivery = null)
         {
             // Only quantities above 1 replace Amount. A value of 0 means no quantity was given,
             // and 1 matches the default, so both leave Amount unchanged.

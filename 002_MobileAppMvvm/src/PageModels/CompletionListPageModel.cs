@@ -237,6 +237,7 @@ namespace MobileAppMvvm.PageModels
 
             base.ReverseInit(returnedData);
             Items.Remove((returnedData as DocumentViewModel));
+            ItemsHelper.Remove((returnedData as DocumentViewModel));
         }
 
         protected override async void ViewIsAppearing(object sender, EventArgs e)
@@ -245,8 +246,10 @@ namespace MobileAppMvvm.PageModels
 
             // A new subscription is made on every appearance and disposed in ViewIsDisappearing,
             // so only one is live while the page is shown.
+            // Results arrive on a pool thread and are shown on the main thread; a failed search
+            // ends the loading and shows its error.
             Subscriber = Stream
-                .Subscribe(items => {
+                .Subscribe(items => Device.BeginInvokeOnMainThread(() => {
                     // Search results replace Items wholesale. Selection marks are then restored
                     // from SelectedIds.
                     Items = _mapper.Map<ObservableCollection<DocumentViewModel>>(items);
@@ -254,7 +257,12 @@ namespace MobileAppMvvm.PageModels
                     foreach (var item in Items) {
                         item.IsSelected = SelectedIds.Contains(item.Id);
                     }
-                });
+                    IsEmpty = !Items.Any();
+                }), ex => Device.BeginInvokeOnMainThread(async () => {
+                    IsLoading = false;
+                    DependencyService.Get<IAudio>().PlaySound();
+                    await CoreMethods.DisplayAlert("Błąd", ex.Message, "Ok");
+                }));
 
             // With an empty Input this does a full load. A non-empty Input only clears the search
             // box, and the stream takes over from there.
@@ -425,6 +433,7 @@ namespace MobileAppMvvm.PageModels
                 // Removal from the list happens only after the send succeeds.
                 await Task.Run(async () => await _orderService.SendOrder(doc.Id, ""));
                 Items.Remove(doc);
+                ItemsHelper.Remove(doc);
 
             }
             catch (TimeoutException) {
@@ -467,8 +476,10 @@ namespace MobileAppMvvm.PageModels
                     if (!isOrderSent) {
                         await Task.Run(async () => await _orderService.SendOrder(docId, ""));
                         // Sent documents leave the list only when this setting is on.
-                        if (_appSettings.RemoveCompletedDocumentAfterSent)
+                        if (_appSettings.RemoveCompletedDocumentAfterSent) {
                             Items.Remove(Items.FirstOrDefault(item => item.Id.Equals(docId)));
+                            ItemsHelper.Remove(ItemsHelper.FirstOrDefault(item => item.Id.Equals(docId)));
+                        }
                     }
                     counter++;
                 }
@@ -505,6 +516,7 @@ namespace MobileAppMvvm.PageModels
             try {
                 await _orderService.RemoveOrder(doc.Id);
                 Items.Remove(doc);
+                ItemsHelper.Remove(doc);
                 SelectMode(false);
                 SelectedIds.Clear();
             }
@@ -527,6 +539,7 @@ namespace MobileAppMvvm.PageModels
                 foreach (var docId in SelectedIds) {
                     await Task.Run(async () => await _orderService.RemoveOrder(docId));
                     Items.Remove(Items.FirstOrDefault(item => item.Id.Equals(docId)));
+                    ItemsHelper.Remove(ItemsHelper.FirstOrDefault(item => item.Id.Equals(docId)));
                 }
             }
             catch (Exception ex) {
@@ -622,8 +635,8 @@ namespace MobileAppMvvm.PageModels
         });
 
         /// <summary>
-        /// An unknown value, such as "Anuluj" or a dismissed sheet, leaves the order unchanged.
-        /// That value is still saved as the current sort order.
+        /// An unknown value, such as "Anuluj" or a dismissed sheet, leaves the order unchanged
+        /// and the saved sort order as it was.
         /// </summary>
         private void SortBy(string sortBy)
         {
@@ -640,6 +653,8 @@ namespace MobileAppMvvm.PageModels
                 case "Malejąco po dacie":
                     Items = new ObservableCollection<DocumentViewModel>(Items.OrderByDescending(i => i.Date));
                     break;
+                default:
+                    return;
             }
 
             _appSettings.SortBy = sortBy;

@@ -465,10 +465,10 @@ namespace MobileAppMvvm.PageModels
             // camera opened from it, hands back. AddArticle resets the flag in finally, so only one
             // item is canceled per popup scan; closing the popup without a code cancels nothing.
             var popup = new CancelScanningPopup();
-            popup.OnBarcodeScanned += (se, o) =>
+            popup.OnBarcodeScanned += async (se, o) =>
             {
-                // .Result blocks the scan event's thread until the lookup finishes.
-                var article = _articleService.GetArticleByBarcode(o).Result;
+                // The lookup is awaited, so the main thread is not blocked while it runs.
+                var article = await _articleService.GetArticleByBarcode(o);
                 // Unit conversion: purchase units apply to PZ, PW and ZD, and sale units to WZ,
                 // RW, SD and MM. Stock is divided by the unit precision, for example 24 pieces at
                 // precision 12 shows 2. A zero precision throws DivideByZeroException.

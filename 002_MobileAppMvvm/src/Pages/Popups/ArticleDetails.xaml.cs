@@ -104,10 +104,8 @@ namespace MobileAppMvvm.Pages.Popups
 
         private async void OkButton_OnClicked(object sender, EventArgs e)
         {
-            // The popup is closed before the quantity is checked, so after an invalid entry the
-            // error shows with the popup already gone and no way to correct the value in it.
-            await PopupNavigation.PopAsync();
-
+            // The popup is closed only for a valid quantity, so after an invalid entry the error
+            // shows over it and the value can be corrected.
             // The Entry is bound two-way to Item2, but a Tuple is immutable, so the typed value is
             // read back from QuantityInput.Text rather than from Model.
             bool isQuantityCorrect = decimal.TryParse(QuantityInput.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out decimal quantity);
@@ -122,13 +120,19 @@ namespace MobileAppMvvm.Pages.Popups
                 if (!isQuantityCorrect || quantity < 0)
                     await MobileAppMvvm.Helpers.PageNavigationHelper.ShowError("Uwaga", "Podano nieprawidłową ilość");
                 else
+                {
+                    await PopupNavigation.PopAsync();
                     OnOkClicked?.Invoke(this, new Tuple<decimal, bool>(decimal.Round(quantity,3), true));
+                }
             }
             else {
                 if (!isQuantityCorrect || quantity <= 0)
                     await MobileAppMvvm.Helpers.PageNavigationHelper.ShowError("Uwaga", "Podano nieprawidłową ilość");
                 else
+                {
+                    await PopupNavigation.PopAsync();
                     OnOkClicked?.Invoke(this, new Tuple<decimal, bool>(decimal.Round(quantity,3), true));
+                }
             }
                 
             
@@ -145,7 +149,6 @@ namespace MobileAppMvvm.Pages.Popups
         {
             // This repeats the OK button handling so that pressing Enter on the keyboard confirms
             // the entry.
-            await PopupNavigation.PopAsync();
 
             bool isQuantityCorrect = decimal.TryParse(QuantityInput.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out decimal quantity);
             if(!isQuantityCorrect)
@@ -155,13 +158,19 @@ namespace MobileAppMvvm.Pages.Popups
                 if (!isQuantityCorrect || quantity < 0)
                     await MobileAppMvvm.Helpers.PageNavigationHelper.ShowError("Uwaga", "Podano nieprawidłową ilość");
                 else
+                {
+                    await PopupNavigation.PopAsync();
                     OnOkClicked?.Invoke(this, new Tuple<decimal, bool>(decimal.Round(quantity,3), true));
+                }
             }
             else {
                 if (!isQuantityCorrect || quantity <= 0)
                     await MobileAppMvvm.Helpers.PageNavigationHelper.ShowError("Uwaga", "Podano nieprawidłową ilość");
                 else
+                {
+                    await PopupNavigation.PopAsync();
                     OnOkClicked?.Invoke(this, new Tuple<decimal, bool>(decimal.Round(quantity,3), true));
+                }
             }
         }
     }

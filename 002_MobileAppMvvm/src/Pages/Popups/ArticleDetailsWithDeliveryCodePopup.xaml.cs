@@ -277,9 +277,10 @@ namespace MobileAppMvvm.Pages.Popups
                 try
                 {
                     // Any exception while reading the chosen batch, such as a malformed expiry
-                    // date, is swallowed. Fields already set stay set, and ADSCHeck is only
-                    // replaced if every step before that assignment succeeded.
+                    // date, is swallowed. The code field and ADSCHeck are set first, so they
+                    // always name the same batch.
                     DeliveryCodeInput.Text = val.DeliveryCode;
+                    ADSCHeck = val;
                     if (_AddExpirationDateToDeliveryCode)
                     {
                         var expYear = int.Parse(val.ExpirationDate.Substring(6, 4));
@@ -302,7 +303,6 @@ namespace MobileAppMvvm.Pages.Popups
                         DeliveryDatePicker.IsVisible = false;
                         DeliveryDateLabel.IsVisible = false;
                     }
-                    ADSCHeck = val;
 
                     if (_documentType == DocumentType.WZ || _documentType == DocumentType.WZV || _documentType == DocumentType.RW || _documentType == DocumentType.MM || _documentType == DocumentType.ZK)
                         if (_SetMAXDeliveryInNewDoc)
@@ -322,10 +322,8 @@ namespace MobileAppMvvm.Pages.Popups
 
         private async void OkButton_OnClicked(object sender, EventArgs e)
         {
-            // The popup closes before validation, so an invalid quantity shows an error after it
-            // is gone, and nothing is sent to the caller.
-            await PopupNavigation.PopAsync();
-
+            // The popup closes only for a valid quantity, so an invalid one shows an error over
+            // it and can be corrected.
             decimal quantity;
             bool qntParsed;
             var dcInput = DeliveryCodeInput.Text;
@@ -333,9 +331,9 @@ namespace MobileAppMvvm.Pages.Popups
             // The expiry date is sent only when the option is on. Otherwise it is an empty string.
             if (!_AddExpirationDateToDeliveryCode)
                 dcISODate = "";
-            // With no batch picked from the list or passed in, a batch is built from the typed
-            // code. Once ADSCHeck is set, later edits to the code field are not copied into it.
-            if (ADSCHeck == null)
+            // With no batch picked from the list or passed in, or with another code typed over
+            // it, a batch is built from the typed code.
+            if (ADSCHeck == null || ADSCHeck.DeliveryCode != dcInput)
                 ADSCHeck = new ArticleDeliveryStock()
                 {
                     DeliveryCode = dcInput,
@@ -362,6 +360,7 @@ namespace MobileAppMvvm.Pages.Popups
                 {
                     // The quantity is rounded to 3 decimals, so 1.23456 becomes 1.235. The bool is
                     // always true here.
+                    await PopupNavigation.PopAsync();
                     OnOkClicked?.Invoke(this, new Tuple<decimal, ArticleDeliveryStock,bool>(Math.Round(quantity, 3), ADSCHeck,true));
                 }
             }
@@ -373,6 +372,7 @@ namespace MobileAppMvvm.Pages.Popups
                 }
                 else
                 {
+                    await PopupNavigation.PopAsync();
                     OnOkClicked?.Invoke(this, new Tuple<decimal, ArticleDeliveryStock,bool>(Math.Round(quantity, 3), ADSCHeck,true));
                 }
             }
@@ -396,13 +396,11 @@ namespace MobileAppMvvm.Pages.Popups
         }
 
         /// <summary>
-        /// The keyboard's done key on the quantity field submits like OK, but here zero is always
-        /// rejected, whatever _AddInInwArticleWithZeroQuantity says.
+        /// The keyboard's done key on the quantity field submits like OK.
         /// </summary>
         private async void QuantityInput_OnCompleted(object sender, EventArgs e)
         {
-            await PopupNavigation.PopAsync();
-            
+
             decimal quantity;
             bool qntParsed;
             var dcInput = DeliveryCodeInput.Text;
@@ -412,7 +410,7 @@ namespace MobileAppMvvm.Pages.Popups
             
             if (!_AddExpirationDateToDeliveryCode)
                 dcISODate = "";
-            if (ADSCHeck == null)
+            if (ADSCHeck == null || ADSCHeck.DeliveryCode != dcInput)
                 ADSCHeck = new ArticleDeliveryStock()
                 {
                     DeliveryCode = dcInput,
@@ -425,12 +423,13 @@ namespace MobileAppMvvm.Pages.Popups
             if (!qntParsed)
                 qntParsed = decimal.TryParse(QuantityInput.Text, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out quantity);
 
-            if (!qntParsed || quantity <= 0)
+            if (!qntParsed || quantity < 0 || (quantity == 0 && !_AddInInwArticleWithZeroQuantity))
             {
                 await PageNavigationHelper.ShowError("Informacja", "Podano nieprawidłową ilość");
             }
             else
             {
+                await PopupNavigation.PopAsync();
                 OnOkClicked?.Invoke(this, new Tuple<decimal, ArticleDeliveryStock, bool>(Math.Round(quantity, 3), ADSCHeck, true));
             }
         }

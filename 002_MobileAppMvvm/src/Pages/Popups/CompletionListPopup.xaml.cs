@@ -83,7 +83,7 @@ namespace MobileAppMvvm.Pages.Popups
 	    private async void OkButton_OnClicked(object sender, EventArgs e)
 	    {
 	        await PopupNavigation.PopAsync();
-	        OnOkClicked?.Invoke(this,Items.ToList()[0]);
+	        OnOkClicked?.Invoke(this, MyListView1.SelectedItem as DocumentItem);
 	    }
 	}
 }

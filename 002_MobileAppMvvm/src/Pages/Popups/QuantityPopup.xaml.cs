@@ -73,10 +73,8 @@ namespace MobileAppMvvm.Pages.Popups
 
         private async void OkButton_OnClicked(object sender, EventArgs e)
         {
-            await PopupNavigation.PopAsync(true);
-
-            // The popup is popped before parsing, so on invalid input the error is shown with the
-            // popup already closed and neither OnOkClicked nor OnCancelClicked is raised.
+            // The popup is popped only for a valid quantity, so on invalid input the error is
+            // shown over it and the value can be corrected.
             bool isOk =
                 decimal.TryParse(Quantity.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out decimal quantity);
 
@@ -98,18 +96,20 @@ namespace MobileAppMvvm.Pages.Popups
                 }
 
                 // Values are rounded to three decimals before reaching the caller, e.g. 2.34567
-                // becomes 2.346; a positive input below 0.0005 becomes 0 here, and in the other
-                // branch it is accepted as positive and then rounded to 0.
+                // becomes 2.346; a positive input below 0.0005 becomes 0 here, and the other
+                // branch checks the rounded value, so it rejects such an input.
+                await PopupNavigation.PopAsync(true);
                 OnOkClicked?.Invoke(this, new Tuple<decimal, bool>(Decimal.Round(quantity,3), true));
             }
             else
             {
-                if (!isOk || quantity <= 0)
+                if (!isOk || Decimal.Round(quantity, 3) <= 0)
                 {
                     await PageNavigationHelper.ShowError("Uwaga", "Podano nieprawidłową ilość");
                     return;
                 }
 
+                await PopupNavigation.PopAsync(true);
                 OnOkClicked?.Invoke(this, new Tuple<decimal, bool>(Decimal.Round(quantity,3), true));
             }
         }
@@ -134,8 +134,6 @@ namespace MobileAppMvvm.Pages.Popups
         /// </summary>
         private async void Quantity_OnCompleted(object sender, EventArgs e)
         {
-            await PopupNavigation.PopAsync(true);
-
             bool isOk =
                 decimal.TryParse(Quantity.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out decimal quantity);
 
@@ -151,16 +149,18 @@ namespace MobileAppMvvm.Pages.Popups
                     return;
                 }
 
+                await PopupNavigation.PopAsync(true);
                 OnOkClicked?.Invoke(this, new Tuple<decimal, bool>(Decimal.Round(quantity, 3), true));
             }
             else
             {
-                if (!isOk || quantity <= 0)
+                if (!isOk || Decimal.Round(quantity, 3) <= 0)
                 {
                     await PageNavigationHelper.ShowError("Informacja", "Podano nieprawidłową ilość");
                     return;
                 }
 
+                await PopupNavigation.PopAsync(true);
                 OnOkClicked?.Invoke(this, new Tuple<decimal, bool>(Decimal.Round(quantity, 3), true));
             }
         }
