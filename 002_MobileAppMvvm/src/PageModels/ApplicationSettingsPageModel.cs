@@ -325,23 +325,20 @@ namespace MobileAppMvvm.PageModels
             try
             {
                 // The service call runs on a worker thread so the UI does not freeze; the
-                // isEnableForNexo change is raised from that thread.
-                await Task.Run(()=>
+                // isEnableForNexo change is raised back on the main thread.
+                var res = await Task.Run(() => _clientService.GetProxyType());
+                switch (res)
                 {
-                    var res = _clientService.GetProxyType();
-                    switch (res)
-                    {
-                        // Both integrations disable the options bound to isEnableForNexo; any
-                        // other value, including null, enables them.
-                        case "NexoProxy":
-                        case "BaselinkerProxy":
-                            isEnableForNexo = false;
-                            break;
-                        default:
-                            isEnableForNexo = true;
-                            break;
-                    }
-                });                   
+                    // Both integrations disable the options bound to isEnableForNexo; any
+                    // other value, including null, enables them.
+                    case "NexoProxy":
+                    case "BaselinkerProxy":
+                        isEnableForNexo = false;
+                        break;
+                    default:
+                        isEnableForNexo = true;
+                        break;
+                }
             }
             catch (TimeoutException)
             {

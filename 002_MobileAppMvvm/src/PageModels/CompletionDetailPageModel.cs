@@ -3,6 +3,7 @@ using AutoMapper;
 using CommonM.Models;
 using MobileAppMvvm.Helpers;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -333,9 +334,11 @@ namespace MobileAppMvvm.PageModels
                             string[] xs = x.Split(delimiterChars);
 
                             decimal newAmount = 1;
-                            // If the quantity part does not parse, TryParse leaves newAmount at 0.
-                            // ShowDetailsPopup then keeps the current Amount.
-                            decimal.TryParse(xs[0], out newAmount);
+                            // If the quantity part does not parse, in the device's culture or
+                            // the invariant one, TryParse leaves newAmount at 0. ShowDetailsPopup
+                            // then keeps the current Amount.
+                            if (!decimal.TryParse(xs[0], out newAmount))
+                                decimal.TryParse(xs[0], NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out newAmount);
 
                             // If the quantity part is the last segment, xs[1] does not exist and
                             // the lookup fails. That failure surfaces through the catch below as
@@ -1036,9 +1039,9 @@ namespace MobileAppMvvm.PageModels
         }
         private async Task ShowDetailsPopup(Article article, decimal QuantityFromBarcode = 0, ArticleDeliveryStock delivery = null)
         {
-            // Only quantities above 1 replace Amount. A value of 0 means no quantity was given,
-            // and 1 matches the default, so both leave Amount unchanged.
-            if (QuantityFromBarcode > 1)
+            // Any quantity from the barcode replaces Amount. A value of 0 means no quantity was
+            // given and leaves Amount unchanged.
+            if (QuantityFromBarcode > 0)
             {
                 Amount = QuantityFromBarcode;
             }

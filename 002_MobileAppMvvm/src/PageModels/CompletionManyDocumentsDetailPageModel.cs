@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -267,10 +268,11 @@ namespace MobileAppMvvm.PageModels
                     var article = await _articleService.GetArticleByBarcode(barcode.Split('_')[1]);
                     decimal newAmount = decimal.One;
                     // TryParse sets newAmount to zero when the text does not parse, so the initial
-                    // One is not kept; zero then falls through ShowDetailsPopup's "> 1" test and
+                    // One is not kept; zero then falls through ShowDetailsPopup's "> 0" test and
                     // the current Amount is used instead. Parsing follows the device culture's
-                    // decimal separator.
-                    decimal.TryParse(barcode.Split('_')[0], out newAmount);
+                    // decimal separator, then the invariant one, so "2.5" reads as 2.5 anywhere.
+                    if (!decimal.TryParse(barcode.Split('_')[0], out newAmount))
+                        decimal.TryParse(barcode.Split('_')[0], NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out newAmount);
                     // First throws InvalidOperationException when no still-missing line on any
                     // document has this article's symbol; the catch below turns that into the "no
                     // goods on documents" notice. The article goes to the first matching document
@@ -443,6 +445,7 @@ namespace MobileAppMvvm.PageModels
             try
             {
                 _userDialogs.ShowLoading("Ładowanie");
+                ObservableCollection<DocumentItemViewModel> items = null;
                 await Task.Run(async () =>
                 {                    
                     var ItemsHelper = new List<DocumentItem>();
@@ -452,23 +455,24 @@ namespace MobileAppMvvm.PageModels
                         var orderCompleted = await _documentService.GetDocumentDetails(doc.Id);
                         ItemsHelper.AddRange(order.GetLackItems(orderCompleted));
                     }
-                    // Items is assigned from the background thread inside Task.Run, so its change
-                    // notification is raised off the UI thread.
-                    Items = _mapper.Map<ObservableCollection<DocumentItemViewModel>>(ItemsHelper.SortBy(_appSettings.SortDocItemsBy));
+                    items = _mapper.Map<ObservableCollection<DocumentItemViewModel>>(ItemsHelper.SortBy(_appSettings.SortDocItemsBy));
                     _userDialogs.HideLoading();
                 });
+                // Items is assigned on the main thread, after the work in Task.Run.
+                Items = items;
             }
             catch (Exception ex)
             {
                 _userDialogs.HideLoading();
                 await CoreMethods.DisplayAlert("Błąd", ex.Message, "Ok");
+                // A failed load says nothing about what is picked, so completion is not reported.
+                return;
             }
             finally
             {
                 _userDialogs.HideLoading();
             }
-            // This runs even after a load error, so a failed load shows the old Items, or the
-            // empty collection on first load, and can then report completion and auto-send.
+            // This runs only after a successful load.
             if (!Items.Any())
             {
                 DependencyService.Get<IAudio>().PlaySound();
@@ -530,6 +534,7 @@ namespace MobileAppMvvm.PageModels
 
         public Command SynchronizeStocks => new Command((async () =>
         {
+            Exception error = null;
             try
             {
                 // The rotation flag drives the refresh indicator; it is reset in finally whatever
@@ -551,10 +556,17 @@ namespace MobileAppMvvm.PageModels
                     }        
                 }     
             }
-            catch (Exception) { }
+            catch (Exception ex) { error = ex; }
             finally
             {
-                DependencyService.Get<IMessage>().MakeToast("Zaktualizowano stany magazynowe");
+                // A failed refresh is shown instead of the toast.
+                if (error == null)
+                    DependencyService.Get<IMessage>().MakeToast("Zaktualizowano stany magazynowe");
+                else
+                {
+                    DependencyService.Get<IAudio>().PlaySound();
+                    await CoreMethods.DisplayAlert("Błąd", error.Message, "Ok");
+                }
                 RotationDegrees = 0;
                 await LoadItems();
             }
@@ -564,11 +576,10 @@ namespace MobileAppMvvm.PageModels
         {
             if (_appSettings.UserCanCompletedItemTouchIn)
             {
-                // The popup's quantity is truncated to a whole number here, unlike
-                // ShowDetailsPopup which passes the decimal Amount. The document type is taken
-                // from the first document only, and FirstOrDefault gives null on an empty list, so
-                // the .Type access throws.
-                var page = new ArticleDetails(article, Convert.ToInt32(amount), Convert.ToBoolean(_appSettings.AddInInwArticleWithZeroQuantity), _documents.FirstOrDefault().Type);
+                // The popup proposes the missing quantity as it is, fractions included. The
+                // document type is taken from the first document only, and FirstOrDefault gives
+                // null on an empty list, so the .Type access throws.
+                var page = new ArticleDetails(article, amount, Convert.ToBoolean(_appSettings.AddInInwArticleWithZeroQuantity), _documents.FirstOrDefault().Type);
                 page.OnOkClicked += (se, val) =>
                 {
                     (decimal quantity, bool isOk) = val;
@@ -587,9 +598,9 @@ namespace MobileAppMvvm.PageModels
 
         private async void ShowDetailsPopup(Article article, string docId, decimal QuantityFromBarcode = 0)
         {
-            // Only barcode quantities above 1 replace Amount, so a weighed quantity of 1 or less
-            // (for example 0.75) is ignored and the current Amount, normally 1, is added instead.
-            if (QuantityFromBarcode > 1)
+            // Any barcode quantity replaces Amount, so a weighed quantity such as 0.75 is added;
+            // 0 means the barcode gave none and keeps the current Amount.
+            if (QuantityFromBarcode > 0)
                 Amount = QuantityFromBarcode;
 
             // Without the details popup, or while canceling, the current Amount is added straight

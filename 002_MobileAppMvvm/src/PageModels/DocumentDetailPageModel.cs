@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -403,10 +404,11 @@ namespace MobileAppMvvm.PageModels
                 {
                     var splitedBarcode = Barcode.Remove(0, 1).Split('_');
                     var newAmount = decimal.One;
-                    // If the quantity part does not parse, TryParse sets newAmount to zero, and
-                    // ShowDetailsPopup then keeps the current Amount because it uses only values
-                    // above one.
-                    decimal.TryParse(splitedBarcode[0], out newAmount);
+                    // If the quantity part does not parse, in the device's culture or the invariant
+                    // one, TryParse sets newAmount to zero, and ShowDetailsPopup then keeps the
+                    // current Amount because it uses only values above zero.
+                    if (!decimal.TryParse(splitedBarcode[0], out newAmount))
+                        decimal.TryParse(splitedBarcode[0], NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out newAmount);
                     ShowDetailsPopup(await _articleService.GetArticleByBarcode(splitedBarcode[1]), newAmount);
                     return;
                 }
@@ -772,9 +774,8 @@ namespace MobileAppMvvm.PageModels
                 try
                 {
                     ArticleDeliveryStock adStock = val;
-                    // docItem.DeliveryCode is compared with adStock.DeliveryCode before the null
-                    // check, so a null result throws here and ends up in the error alert.
-                    if (docItem.DeliveryCode != adStock.DeliveryCode && adStock != null)
+                    // A null result, no delivery chosen, changes nothing.
+                    if (adStock != null && docItem.DeliveryCode != adStock.DeliveryCode)
                     {
 
                         _documentService.ChangeDocumentItemDeliveryCode(docItem.Id, adStock);
@@ -1009,6 +1010,7 @@ namespace MobileAppMvvm.PageModels
 
         public Command SynchronizeStocks => new Command(async () =>
         {
+            Exception error = null;
             try
             {
                 // 180 degrees rotates the refresh icon while the sync runs, and 0 resets it.
@@ -1030,13 +1032,20 @@ namespace MobileAppMvvm.PageModels
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                error = ex;
             }
             finally
             {
-                DependencyService.Get<IMessage>().MakeToast("Zaktualizowano stany magazynowe");
+                // A failed refresh is shown instead of the toast.
+                if (error == null)
+                    DependencyService.Get<IMessage>().MakeToast("Zaktualizowano stany magazynowe");
+                else
+                {
+                    DependencyService.Get<IAudio>().PlaySound();
+                    await CoreMethods.DisplayAlert("Błąd", error.Message, "Ok");
+                }
                 RotationDegrees = 0;
                 await LoadItems();
             }
@@ -1048,8 +1057,8 @@ namespace MobileAppMvvm.PageModels
         private async void ShowDetailsPopup(Article article, decimal QuantityFromBarcode = 0,ArticleDeliveryStock delivery = null)
         {
 
-            // A quantity from a printed label replaces Amount only when it is above one.
-            if (QuantityFromBarcode > decimal.One)
+            // A quantity from a printed label replaces Amount when it is above zero.
+            if (QuantityFromBarcode > decimal.Zero)
             {
                 Amount = QuantityFromBarcode;
             }

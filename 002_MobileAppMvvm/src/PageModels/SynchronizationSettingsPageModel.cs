@@ -370,6 +370,7 @@ namespace MobileAppMvvm.PageModels
                             CurrentPage.FindByName<Switch>("FSSwitch").IsToggled = false;
                             CurrentPage.FindByName<Switch>("PASwitch").IsToggled = false;
                             CurrentPage.FindByName<Switch>("FZSwitch").IsToggled = false;
+                            CurrentPage.FindByName<Switch>("MMSwitch").IsToggled = false;
                             CurrentPage.FindByName<Switch>("RWSwitch").IsToggled = false;
                             CurrentPage.FindByName<Picker>("DownloadFlagPicker").SelectedIndex = 0;
                         });
