@@ -28,6 +28,8 @@ namespace FourMagServer
             _service = service;
             Port = port;
             _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            // The app may also name this machine by its host name.
+            _listener.Prefixes.Add($"http://localhost:{port}/");
         }
 
         public int Port { get; }

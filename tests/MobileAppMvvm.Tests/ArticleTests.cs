@@ -49,6 +49,20 @@ namespace MobileAppMvvm.Tests
             return app.PageModel<ArticleListPageModel>();
         }
 
+        /// <summary>Opens the article of the list, changes it and saves it; the list appears again.</summary>
+        private static ArticleListPageModel Edit(AppDriver app, ArticleListPageModel list, string symbol, System.Action<ArticleDetailPageModel> change)
+        {
+            var line = app.Lines.Length;
+            app.Execute(list.ItemTapped, list.Items.Single(a => a.Symbol == symbol));
+            var page = app.PageModel<ArticleDetailPageModel>();
+            app.WaitFor(() => page.Groups.Count == 4 && app.Lines.Skip(line).Contains("loading hidden"), "the groups");
+            app.Run(() => { });
+            app.Run(() => change(page));
+            app.Execute(page.SaveSettings);
+            app.Answer("Zapisano", "Ok");
+            return Reloaded(app, line);
+        }
+
         [Fact]
         public void ArticleList_IsSortedAndSearchedByEveryField_AndHidesEmptyStock()
         {
@@ -85,8 +99,15 @@ namespace MobileAppMvvm.Tests
             app.Run(() => app.Server.Data.Articles.Single(a => a.Symbol == "FARBA-B").Stocks["MAG"] = 5);
             app.Execute(list.RefreshArticles);
             app.WaitForLine("toast: Zaktualizowano stany magazynowe");
-            using var articles = new ArticlesContext();
-            Assert.Equal(5, articles.Articles.Single(a => a.Symbol == "FARBA-B").Stock);
+            using (var articles = new ArticlesContext())
+                Assert.Equal(5, articles.Articles.Single(a => a.Symbol == "FARBA-B").Stock);
+
+            // Without the server the refresh says what failed instead of the toast.
+            app.StopServer();
+            var line = app.Lines.Length;
+            app.Execute(list.RefreshArticles);
+            app.Answer("Błąd", "Ok");
+            Assert.DoesNotContain(app.Lines.Skip(line), l => l.StartsWith("toast:"));
         }
 
         [Fact]
@@ -95,20 +116,13 @@ namespace MobileAppMvvm.Tests
             var app = new AppDriver();
             var list = OpenArticles(app, s => s.SyncOptionalDeliveryCode = true);
 
-            var line = app.Lines.Length;
-            app.Execute(list.ItemTapped, list.Items.Single(a => a.Symbol == "TASMA-50"));
-            var page = app.PageModel<ArticleDetailPageModel>();
-            app.WaitFor(() => page.Groups.Count == 4 && app.Lines.Skip(line).Contains("loading hidden"), "the groups");
-            app.Run(() => { });
-            app.Run(() =>
+            list = Edit(app, list, "TASMA-50", page =>
             {
                 page.Name = "Taśma pakowa 48 mm";
                 page.Barcode = "5901234000154";
                 page.Index = 3;
                 page.Location = "C-01";
             });
-            app.Execute(page.SaveSettings);
-            app.Answer("Zapisano", "Ok");
 
             var stored = app.Server.Data.Articles.Single(a => a.Symbol == "TASMA-50");
             Assert.Equal(("Taśma pakowa 48 mm", "5901234000154", "C-01", "4"), (stored.Name, stored.PrimaryBarcode, stored.Location, stored.GroupId));
@@ -118,7 +132,9 @@ namespace MobileAppMvvm.Tests
                 Assert.Equal(("Taśma pakowa 48 mm", "DST-TASMA-50", "szt"), (local.Name, local.SupplierSymbol, local.UnitOfMeasure));
             }
             // The edit left an extra barcode without a value and fields without one: the search, and a scan below, still work.
-            list = Reloaded(app, line);
+            // Two edits that give KOLEK-8 the same extra barcode store it once, so a scan of it finds the article.
+            for (var edit = 0; edit < 2; edit++)
+                list = Edit(app, list, "KOLEK-8", page => page.OptionalBarcode = "2000000000039");
             Search(app, list, "KOLEK", "KOLEK-8");
             Search(app, list, "pakowa 48", "TASMA-50");
             Search(app, list, "DST-TASMA", "TASMA-50");
@@ -134,12 +150,12 @@ namespace MobileAppMvvm.Tests
             app.Execute(app.Shows<DocumentsPageModel>("Dokumenty").ShowDocumentList, DocumentType.INW);
             app.Execute(app.PageModel<DocumentListPageModel>().CreateDocument);
             var document = app.PageModel<DocumentDetailPageModel>();
-            foreach (var code in new[] { Klej, "2000000000015" })
+            foreach (var (code, shown) in new[] { (Klej, new[] { 1m }), ("2000000000015", new[] { 2m }), ("2000000000039", new[] { 1m, 2m }) })
             {
                 Scan(app, document, code);
                 app.Click(app.Popup<ArticleDetails>(), "OK");
+                app.WaitFor(() => Shown(document).SequenceEqual(shown), "the scan of " + code + " on its line");
             }
-            app.WaitFor(() => Shown(document).SequenceEqual(new[] { 2m }), "both scans on the KLEJ-01 line");
         }
 
         [Fact]
@@ -151,7 +167,11 @@ namespace MobileAppMvvm.Tests
             var line = app.Lines.Length;
             app.Execute(list.AddArticle);
             var page = app.PageModel<ArticleDetailPageModel>();
-            app.Run(() => { page.Symbol = "LINA-10"; page.Name = "Lina 10 m"; page.Barcode = "5901234000147"; page.Index = 3; });
+            // The server's refusal is shown with its reason, and the page stays open to correct it.
+            app.Run(() => { page.Symbol = "KLEJ-01"; page.Name = "Lina 10 m"; page.Barcode = "5901234000147"; page.Index = 3; });
+            app.Execute(page.SaveSettings);
+            app.Answer("Wystąpił błąd podczas dodawania artykułu. Towar o symbolu KLEJ-01 już istnieje", "Ok");
+            app.Run(() => page.Symbol = "LINA-10");
             app.Execute(page.SaveSettings);
             app.Answer("Zapisano", "Ok");
             Assert.Equal("Lina 10 m", app.Server.Data.Articles.Single(a => a.Symbol == "LINA-10").Name);
@@ -210,6 +230,10 @@ namespace MobileAppMvvm.Tests
             var printed = Path.Combine(devices, "printer-001122334455.txt");
             app.WaitFor(() => File.Exists(printed) && File.ReadAllText(printed).Contains("^FDKlej montażowy 300 ml^FS"), "the label at the printer");
             Assert.Contains("^FD5901234000017^FS", File.ReadAllText(printed));
+            // The link is closed after each label, so the printer takes the next one.
+            app.Execute(list.ShowContextMenu, klej);
+            app.Answer("1", "Drukuj etykietę");
+            app.WaitFor(() => File.ReadAllText(printed).Split("^FDKlej montażowy 300 ml^FS").Length == 3, "the second label at the printer");
 
             Settings(app, s => s.MobilePrinterMacAddress = "AA:BB:CC:DD:EE:FF");
             app.Execute(list.ShowContextMenu, klej);

@@ -177,8 +177,21 @@ namespace MobileAppMvvm.Tests
             var list = app.OpenOrders(DocumentType.ZK, s => s.UserCanCompletedItemTouchIn = true);
             var page = Open(app, list, "ZK 2/2026");
 
+            // Nothing picked yet: OK on the empty list of picked lines closes it.
+            app.Execute(page.ShowCompleted);
+            app.Click(app.Popup<CompletionListPopup>(), "OK");
+
+            // A bad quantity keeps the popup open to correct it; a tap proposes the missing quantity, fractions included.
             app.Execute(page.CompleteItem, page.Items.Single(i => i.Article.Symbol == "PEDZEL-50"));
-            DocumentTests_ConfirmDetails(app, "1");
+            var details = app.Popup<ArticleDetails>();
+            app.Type(details, "QuantityInput", "0");
+            app.Click(details, "OK");
+            app.Answer("Podano nieprawidłową ilość", "Ok");
+            DocumentTests_ConfirmDetails(app, "0.5");
+            app.WaitFor(() => Missing(page, "PEDZEL-50") == 1.5m, "half a brush picked");
+            app.Execute(page.CompleteItem, page.Items.Single(i => i.Article.Symbol == "PEDZEL-50"));
+            Assert.Equal(1.5m, app.Popup<ArticleDetails>().Model.Item2);
+            DocumentTests_ConfirmDetails(app, "0.5");
             app.WaitFor(() => Missing(page, "PEDZEL-50") == 1, "the tapped line");
 
             app.Execute(page.OpenScanner);
@@ -281,9 +294,16 @@ namespace MobileAppMvvm.Tests
             app.Run(() => page.Barcode = Farba);
             app.Execute(page.BarcodeCompleted);
             app.WaitFor(() => page.Items.Where(i => i.Article.Symbol == "FARBA-B").Sum(i => i.Quantity) == 0, "the paint of ZK 2 picked");
-            app.Run(() => page.Barcode = Klej);
-            app.Execute(page.BarcodeCompleted);
-            app.WaitFor(() => page.Items.Where(i => i.Article.Symbol == "KLEJ-01").Sum(i => i.Quantity) == 1, "a glue of ZK 1 picked");
+            // A weighed label's quantity below one, written with a dot, counts on a device whose decimal separator is a comma.
+            var culture = app.Run(() => System.Globalization.CultureInfo.CurrentCulture);
+            app.Run(() =>
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("pl-PL");
+                page.Barcode = "P0.5_" + Klej;
+                page.BarcodeCompleted.Execute(null);
+            });
+            app.WaitFor(() => page.Items.Where(i => i.Article.Symbol == "KLEJ-01").Sum(i => i.Quantity) == 1.5m, "half a glue of ZK 1 picked");
+            app.Run(() => System.Globalization.CultureInfo.CurrentCulture = culture);
 
             app.Toolbar("Wyślij");
             app.Answer("Czy chcesz wysłać?", "Tak");

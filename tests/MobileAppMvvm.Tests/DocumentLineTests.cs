@@ -47,9 +47,8 @@ namespace MobileAppMvvm.Tests
             app.Type(quantity, "Quantity", "0");
             app.Click(quantity, "OK");
             app.Answer("Podano nieprawidłową ilość", "Ok");
-            Menu(app, page, "KLEJ-01", "Zmień ilość");
-            quantity = app.Popup<QuantityPopup>();
-            app.Type(quantity, "Quantity", "9");
+            // The popup stays open to correct the quantity.
+            app.Type(app.Popup<QuantityPopup>(), "Quantity", "9");
             app.Click(quantity, "OK");
             app.WaitFor(() => Line(page, "KLEJ-01").Quantity == 9, "the new quantity");
 
@@ -72,6 +71,14 @@ namespace MobileAppMvvm.Tests
             app.Answer("Czy na pewno chcesz usunąć artykuł?", "Tak");
             app.WaitFor(() => page.Items.Count == 1, "the line gone");
             Assert.Single(Stored(app, Id).Items);
+
+            // Without the server a location change says what failed.
+            app.StopServer();
+            Menu(app, page, "KLEJ-01", "Zmień lokalizację");
+            location = app.Popup<LocationPopup>();
+            app.Type(location, "Location", "B-08");
+            app.Click(location, "OK");
+            app.Answer("Błąd", "ok");
         }
 
         [Fact]

@@ -138,16 +138,26 @@ namespace MobileAppMvvm.Tests
             Settings(app, s => { s.ShowDetails = true; s.CanAddedDeliveryCode = true; s.CheckInRealTimeSerialCodeAndSerialQuantity = true; });
             var page = CreatePzWithContractor(app);
 
-            foreach (var quantity in new[] { "8", "5" })
-            {
-                Scan(app, page, Klej);
-                var popup = app.Popup<ArticleDetailsWithDeliveryCodePopup>();
-                app.Type(popup, "DeliveryCodeInput", "D-KLEJ-1");
-                app.Type(popup, "QuantityInput", quantity);
-                app.Click(popup, "OK");
-                if (quantity == "8")
-                    app.Answer("Za mała ilość na dostawie D-KLEJ-1", "ok");
-            }
+            Scan(app, page, Klej);
+            var popup = app.Popup<ArticleDetailsWithDeliveryCodePopup>();
+            app.Type(popup, "DeliveryCodeInput", "D-KLEJ-1");
+            app.Type(popup, "QuantityInput", "8");
+            app.Click(popup, "OK");
+            app.Answer("Za mała ilość na dostawie D-KLEJ-1", "ok");
+
+            // A code typed over a batch picked from the list counts; a bad quantity keeps the popup open to correct it.
+            Scan(app, page, Klej);
+            popup = app.Popup<ArticleDetailsWithDeliveryCodePopup>();
+            app.Click(popup, "+");
+            var deliveries = app.Popup<DeliveryCodeListPopup>();
+            app.Run(() => ((Xamarin.Forms.IListViewController)deliveries.FindByName("MyListView")).NotifyRowTapped(1, null));
+            app.WaitFor(() => ((Xamarin.Forms.Entry)popup.FindByName("DeliveryCodeInput")).Text == "D-KLEJ-2", "the batch picked");
+            app.Type(popup, "DeliveryCodeInput", "D-KLEJ-1");
+            app.Type(popup, "QuantityInput", "0");
+            app.Click(popup, "OK");
+            app.Answer("Podano nieprawidłową ilość", "Ok");
+            app.Type(app.Popup<ArticleDetailsWithDeliveryCodePopup>(), "QuantityInput", "5");
+            app.Click(popup, "OK");
 
             app.WaitFor(() => page.Items.Count == 1, "the line");
             Assert.Equal(("D-KLEJ-1", 5m), (page.Items[0].DeliveryCode, page.Items[0].Quantity));

@@ -175,6 +175,14 @@ namespace MobileAppMvvm.Tests
             app.Back();
             app.Execute(settings.ShowSynchronizationSettings);
             app.PageModel<SynchronizationSettingsPageModel>();
+
+            // The next login reaches the server by the host name, given without a scheme.
+            app.OpenFromSidebar("Wyloguj");
+            app.Shows<LoginPageModel>("LoginPage");
+            var line = app.Lines.Length;
+            app.TypeLogin("jan", "tajne1");
+            app.WaitFor(() => app.Lines.Skip(line).Any(l => l.StartsWith("toast: Brak licencji")), "the login");
+            app.PageModel<SynchronizationSettingsPageModel>();
         }
     }
 }

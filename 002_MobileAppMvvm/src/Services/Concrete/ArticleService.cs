@@ -267,7 +267,7 @@ namespace MobileAppMvvm.Services.Concrete
 
             if (_appSettings.SyncOptionalDeliveryCode)
             {
-                var count = _articlesContext.ArticleBarcodes.AsNoTracking().Select(x => x.Id).DefaultIfEmpty(-1).Max() + 1;
+                var count = (_articlesContext.ArticleBarcodes.AsNoTracking().Max(x => (int?)x.Id) ?? -1) + 1;
                 // The new barcode id follows the highest stored one, so gaps in the ids do not
                 // collide; a barcode the article already has is not stored twice.
                 var articleBarcode = new ArticleBarcode() {ArticleId = article.Symbol, Value = optionalBarcode, Id = count};
