@@ -148,8 +148,10 @@ namespace MobileAppMvvm.Tests
             app.Back();
             app.Execute(app.PageModel<StartPageModel>().ShowDocuments);
             app.Execute(app.Shows<DocumentsPageModel>("Dokumenty").ShowDocumentList, DocumentType.INW);
+            var line = app.Lines.Length;
             app.Execute(app.PageModel<DocumentListPageModel>().CreateDocument);
             var document = app.PageModel<DocumentDetailPageModel>();
+            app.WaitFor(() => app.Lines.Skip(line).SkipWhile(l => !l.Contains("(DocumentDetailPage)")).Contains("loading hidden"), "the new document loaded");
             foreach (var (code, shown) in new[] { (Klej, new[] { 1m }), ("2000000000015", new[] { 2m }), ("2000000000039", new[] { 1m, 2m }) })
             {
                 Scan(app, document, code);
