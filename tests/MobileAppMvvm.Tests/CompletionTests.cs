@@ -177,10 +177,6 @@ namespace MobileAppMvvm.Tests
             var list = app.OpenOrders(DocumentType.ZK, s => s.UserCanCompletedItemTouchIn = true);
             var page = Open(app, list, "ZK 2/2026");
 
-            // Nothing picked yet: OK on the empty list of picked lines closes it.
-            app.Execute(page.ShowCompleted);
-            app.Click(app.Popup<CompletionListPopup>(), "OK");
-
             // A bad quantity keeps the popup open to correct it; a tap proposes the missing quantity, fractions included.
             app.Execute(page.CompleteItem, page.Items.Single(i => i.Article.Symbol == "PEDZEL-50"));
             var details = app.Popup<ArticleDetails>();

@@ -72,13 +72,17 @@ namespace MobileAppMvvm.Tests
             app.WaitFor(() => page.Items.Count == 1, "the line gone");
             Assert.Single(Stored(app, Id).Items);
 
-            // Without the server a location change says what failed.
+            // Without the server a location change and a stock refresh say what failed.
             app.StopServer();
             Menu(app, page, "KLEJ-01", "Zmień lokalizację");
             location = app.Popup<LocationPopup>();
             app.Type(location, "Location", "B-08");
             app.Click(location, "OK");
             app.Answer("Błąd", "ok");
+            var line = app.Lines.Length;
+            app.Execute(page.SynchronizeStocks);
+            app.Answer("Błąd", "Ok");
+            Assert.DoesNotContain(app.Lines.Skip(line), l => l.StartsWith("toast:"));
         }
 
         [Fact]

@@ -78,6 +78,8 @@ namespace MobileAppMvvm.Tests
             var settings = app.Shows<SettingsPageModel>("Ustawienia");
             app.Execute(settings.ShowApplicationSettings);
             page = app.PageModel<ApplicationSettingsPageModel>();
+            // As in OpenApplicationSettings: the proxy type's request rereads the settings file first.
+            System.Threading.Thread.Sleep(1000);
             app.Execute(page.DeleteSelectedPrinter);
             app.Execute(page.SaveSettings);
             app.Answer("Zapisano", "Ok");
