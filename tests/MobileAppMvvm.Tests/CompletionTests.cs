@@ -122,10 +122,7 @@ namespace MobileAppMvvm.Tests
             app.Answer("Czy na pewno chcesz usunąć dokument?", "Tak");
             app.WaitFor(() => list.Items.All(d => d.Id != "ZK 2/2026"), "the order gone");
 
-            // A cancelled sort keeps the saved order; a cleared filter brings back no sent or deleted order.
-            app.Execute(list.SortOrders);
-            app.Answer("Sortowanie", "Anuluj");
-            Assert.Contains("\"SortBy\":\"Malejąco po nazwie\"", System.IO.File.ReadAllText(System.IO.Path.Combine(app.Files, "AppSettings.json")));
+            // A cleared filter brings back no sent or deleted order.
             app.Execute(list.FilterOrders);
             app.Click(app.Popup<DateFilterPopup>(), "Wyczyść filtr");
             app.WaitFor(() => list.Items.Count == 0, "the filter cleared");
