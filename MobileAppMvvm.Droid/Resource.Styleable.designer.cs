@@ -1,5 +1,6 @@
 // The field declarations of Resource.Styleable that the Xamarin.Android build generates from
-// the libraries' attributes (aapt's styleables); Resource.3.designer.cs fills them.
+// the libraries' attributes (aapt's styleables); Resource.StyleableValuesAndXml.designer.cs
+// fills them.
 namespace MobileAppMvvm.Droid
 {
     public partial class Resource
