@@ -119,7 +119,7 @@ namespace CommonM.Interfaces
             bool canAddCompletedDateTime,
             bool AddCompletedUser,
             Flag DownloadDocumentFC,
-            Flag DownloadDocumentN,
+            Flag DownloadDocumentNC,
             bool AddZeroPositionInRealiseFromZkZD,
             bool canAddDeliveryCodeToOrder,
             bool canUseUoMSale,

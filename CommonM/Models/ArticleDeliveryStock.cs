@@ -29,13 +29,13 @@ namespace CommonM.Models
         /// </summary>
         public override string ToString()
         {
-            string Txt = DocumentNumber + ": kod: " + DeliveryCode + " (stan: " + DeliveryStock.ToString() + ", dost.: " + AvailableDeliveryStock.ToString();
+            string text = DocumentNumber + ": kod: " + DeliveryCode + " (stan: " + DeliveryStock.ToString() + ", dost.: " + AvailableDeliveryStock.ToString();
             if (!String.IsNullOrEmpty(this.ExpirationDate))
             {
-                Txt += ", exp: " + this.ExpirationDate;
+                text += ", exp: " + this.ExpirationDate;
             }
-            Txt += ")";
-            return Txt;
+            text += ")";
+            return text;
         }
     }
 }

@@ -19,10 +19,10 @@ namespace CommonM.Models
             System.Reflection.MemberInfo[] memberInfo = genericEnum.GetType().GetMember(genericEnum.ToString());
             if (memberInfo != null && memberInfo.Length > 0)
             {
-                object[] _Attribs = memberInfo[0].GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false);
-                if (_Attribs != null && _Attribs.Count() > 0)
+                object[] attributes = memberInfo[0].GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false);
+                if (attributes != null && attributes.Count() > 0)
                 {
-                    return ((System.ComponentModel.DescriptionAttribute)_Attribs.ElementAt(0)).Description;
+                    return ((System.ComponentModel.DescriptionAttribute)attributes.ElementAt(0)).Description;
                 }
             }
             return genericEnum.ToString();
