@@ -12,8 +12,8 @@ namespace MobileAppMvvm.Droid.PlatformMethods
 
         public void PlaySound()
         {
-            var x = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
-            var ringtone = RingtoneManager.GetRingtone(Application.Context, x);
+            var notificationUri = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
+            var ringtone = RingtoneManager.GetRingtone(Application.Context, notificationUri);
             ringtone.Play();
         }
 
