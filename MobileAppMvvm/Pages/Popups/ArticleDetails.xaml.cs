@@ -50,11 +50,11 @@ namespace MobileAppMvvm.Pages.Popups
         
         public bool _AddInInwArticleWithZeroQuantity;
         
-        public ArticleDetails(Article article, decimal quantity , bool AddInInwArticleWithZeroQuantity ,DocumentType docType, bool canUseMoUSale = false, bool canUseMoUPurchase = false)
+        public ArticleDetails(Article article, decimal quantity , bool AddInInwArticleWithZeroQuantity ,DocumentType docType, bool canUseUoMSale = false, bool canUseUoMPurchase = false)
         {
             InitializeComponent();
             
-            if (canUseMoUPurchase)
+            if (canUseUoMPurchase)
             {
                 // Both unit blocks can apply when both flags are set, but the two document type
                 // lists do not overlap, so at most one conversion runs.
@@ -67,7 +67,7 @@ namespace MobileAppMvvm.Pages.Popups
                 }
             }
 
-            if (canUseMoUSale)
+            if (canUseUoMSale)
             {
                 if (docType == DocumentType.WZ || docType == DocumentType.WZV || docType == DocumentType.RW || docType == DocumentType.MM || docType == DocumentType.ZK)
                 {

@@ -56,29 +56,29 @@ namespace MobileAppMvvm.Pages.Popups
 
         public bool _AddInInwArticleWithZeroQuantity;
         public bool _AddExpirationDateToDeliveryCode;
-        private DocumentType _DocumentType;
-        public DocumentType _documentType
+        private DocumentType _documentType;
+        public DocumentType DocumentType
         {
-            get { return _DocumentType; }
+            get { return _documentType; }
             set
             {
-                if (_DocumentType == value)
+                if (_documentType == value)
                     return;
 
-                _DocumentType = value;
+                _documentType = value;
                 OnPropertyChanged();
             }
         }
 
-        List<string> dcl;
-        private List<string> DCL
+        List<string> deliveryCodeList;
+        private List<string> DeliveryCodeList
         {
-            get => dcl;
+            get => deliveryCodeList;
             set
             {
-                if (Equals(dcl, value))
+                if (Equals(deliveryCodeList, value))
                     return;
-                dcl = value;
+                deliveryCodeList = value;
                 OnPropertyChanged();
             }
         }
@@ -96,30 +96,30 @@ namespace MobileAppMvvm.Pages.Popups
             }
         }
 
-        private ArticleDeliveryStock _ADSCHeck;
-        public ArticleDeliveryStock ADSCHeck
+        private ArticleDeliveryStock _selectedDelivery;
+        public ArticleDeliveryStock SelectedDelivery
         {
-            get => _ADSCHeck;
+            get => _selectedDelivery;
             set
             {
-                if (Equals(_ADSCHeck, value))
+                if (Equals(_selectedDelivery, value))
                     return;
 
-                _ADSCHeck = value;
+                _selectedDelivery = value;
                 OnPropertyChanged();
             }
         }
 
-        private bool __SetMAXDeliveryInNewDoc;
-        public bool _SetMAXDeliveryInNewDoc
+        private bool _setMAXDeliveryInNewDoc;
+        public bool SetMAXDeliveryInNewDoc
         {
-            get { return __SetMAXDeliveryInNewDoc; }
+            get { return _setMAXDeliveryInNewDoc; }
             set
             {
-                if (__SetMAXDeliveryInNewDoc == value)
+                if (_setMAXDeliveryInNewDoc == value)
                     return;
 
-                __SetMAXDeliveryInNewDoc = value;
+                _setMAXDeliveryInNewDoc = value;
                 OnPropertyChanged();
             }
         }
@@ -132,14 +132,14 @@ namespace MobileAppMvvm.Pages.Popups
         /// </summary>
         public ArticleDetailsWithDeliveryCodePopup(Article article, decimal quantity, bool addInInwArticleWithZeroQuantity, string DeliveryCode, IEnumerable<ArticleDeliveryStock> ads, 
                                                     DocumentType docType, string proxyType, ArticleDeliveryStock delivery = null,
-                                                    bool canUseMoUSale = false, bool canUseMoUPurchase = false, bool AddExpirationDateToDeliveryCode = false,
-                                                    bool SetMAXDeliveryInNewDoc = false)
+                                                    bool canUseUoMSale = false, bool canUseUoMPurchase = false, bool AddExpirationDateToDeliveryCode = false,
+                                                    bool setMAXDeliveryInNewDoc = false)
         {
             InitializeComponent();
-            _documentType = docType;
-            _SetMAXDeliveryInNewDoc = SetMAXDeliveryInNewDoc;
+            DocumentType = docType;
+            SetMAXDeliveryInNewDoc = setMAXDeliveryInNewDoc;
 
-            if (canUseMoUPurchase)
+            if (canUseUoMPurchase)
             {
                 if (docType == DocumentType.PZ || docType == DocumentType.PZV || docType == DocumentType.PW || docType == DocumentType.ZD)
                 {
@@ -149,7 +149,7 @@ namespace MobileAppMvvm.Pages.Popups
                     article.Stock = article.Stock / article.UoMPurchasePrec;
                 }
             }
-            if (canUseMoUSale)
+            if (canUseUoMSale)
             {
                 if (docType == DocumentType.WZ || docType == DocumentType.WZV || docType == DocumentType.RW || docType == DocumentType.MM || docType == DocumentType.ZK)
                 {
@@ -182,23 +182,23 @@ namespace MobileAppMvvm.Pages.Popups
 
             if (delivery != null)
             {
-                ADSCHeck = delivery;
+                SelectedDelivery = delivery;
 
-                DeliveryCodeInput.Text = ADSCHeck.DeliveryCode;
+                DeliveryCodeInput.Text = SelectedDelivery.DeliveryCode;
 
                 // On sale or internal documents with SetMAXDeliveryInNewDoc set, the quantity is
                 // prefilled with everything still available in the chosen batch.
-                if ((_documentType == DocumentType.WZ || _documentType == DocumentType.WZV || _documentType == DocumentType.RW || _documentType == DocumentType.MM || _documentType == DocumentType.ZK) 
-                    && _SetMAXDeliveryInNewDoc)
-                    QuantityInput.Text = ADSCHeck.AvailableDeliveryStock.ToString();
+                if ((DocumentType == DocumentType.WZ || DocumentType == DocumentType.WZV || DocumentType == DocumentType.RW || DocumentType == DocumentType.MM || DocumentType == DocumentType.ZK) 
+                    && SetMAXDeliveryInNewDoc)
+                    QuantityInput.Text = SelectedDelivery.AvailableDeliveryStock.ToString();
 
                 if (AddExpirationDateToDeliveryCode)
                 {
                     // ExpirationDate is read by fixed positions, so it must be laid out as day(2),
                     // separator, month(2), separator, year(4). Any other layout throws here.
-                    var expYear = int.Parse(ADSCHeck.ExpirationDate.Substring(6, 4));
-                    var expMonth = int.Parse(ADSCHeck.ExpirationDate.Substring(3, 2));
-                    var expDay = int.Parse(ADSCHeck.ExpirationDate.Substring(0, 2));
+                    var expYear = int.Parse(SelectedDelivery.ExpirationDate.Substring(6, 4));
+                    var expMonth = int.Parse(SelectedDelivery.ExpirationDate.Substring(3, 2));
+                    var expDay = int.Parse(SelectedDelivery.ExpirationDate.Substring(0, 2));
                     // A year of 1901 or earlier is taken to mean the batch has no expiry date, so
                     // the picker is hidden.
                     if (expYear > 1901)
@@ -277,10 +277,10 @@ namespace MobileAppMvvm.Pages.Popups
                 try
                 {
                     // Any exception while reading the chosen batch, such as a malformed expiry
-                    // date, is swallowed. The code field and ADSCHeck are set first, so they
-                    // always name the same batch.
+                    // date, is swallowed. The code field and SelectedDelivery are set first, so
+                    // they always name the same batch.
                     DeliveryCodeInput.Text = val.DeliveryCode;
-                    ADSCHeck = val;
+                    SelectedDelivery = val;
                     if (_AddExpirationDateToDeliveryCode)
                     {
                         var expYear = int.Parse(val.ExpirationDate.Substring(6, 4));
@@ -304,9 +304,9 @@ namespace MobileAppMvvm.Pages.Popups
                         DeliveryDateLabel.IsVisible = false;
                     }
 
-                    if (_documentType == DocumentType.WZ || _documentType == DocumentType.WZV || _documentType == DocumentType.RW || _documentType == DocumentType.MM || _documentType == DocumentType.ZK)
-                        if (_SetMAXDeliveryInNewDoc)
-                            QuantityInput.Text = ADSCHeck.AvailableDeliveryStock.ToString();
+                    if (DocumentType == DocumentType.WZ || DocumentType == DocumentType.WZV || DocumentType == DocumentType.RW || DocumentType == DocumentType.MM || DocumentType == DocumentType.ZK)
+                        if (SetMAXDeliveryInNewDoc)
+                            QuantityInput.Text = SelectedDelivery.AvailableDeliveryStock.ToString();
                 }
                 catch (Exception)
                 {
@@ -333,8 +333,8 @@ namespace MobileAppMvvm.Pages.Popups
                 dcISODate = "";
             // With no batch picked from the list or passed in, or with another code typed over
             // it, a batch is built from the typed code.
-            if (ADSCHeck == null || ADSCHeck.DeliveryCode != dcInput)
-                ADSCHeck = new ArticleDeliveryStock()
+            if (SelectedDelivery == null || SelectedDelivery.DeliveryCode != dcInput)
+                SelectedDelivery = new ArticleDeliveryStock()
                 {
                     DeliveryCode = dcInput,
                     Id = 0,
@@ -361,7 +361,7 @@ namespace MobileAppMvvm.Pages.Popups
                     // The quantity is rounded to 3 decimals, so 1.23456 becomes 1.235. The bool is
                     // always true here.
                     await PopupNavigation.PopAsync();
-                    OnOkClicked?.Invoke(this, new Tuple<decimal, ArticleDeliveryStock,bool>(Math.Round(quantity, 3), ADSCHeck,true));
+                    OnOkClicked?.Invoke(this, new Tuple<decimal, ArticleDeliveryStock,bool>(Math.Round(quantity, 3), SelectedDelivery,true));
                 }
             }
             else
@@ -373,7 +373,7 @@ namespace MobileAppMvvm.Pages.Popups
                 else
                 {
                     await PopupNavigation.PopAsync();
-                    OnOkClicked?.Invoke(this, new Tuple<decimal, ArticleDeliveryStock,bool>(Math.Round(quantity, 3), ADSCHeck,true));
+                    OnOkClicked?.Invoke(this, new Tuple<decimal, ArticleDeliveryStock,bool>(Math.Round(quantity, 3), SelectedDelivery,true));
                 }
             }
         }
@@ -410,8 +410,8 @@ namespace MobileAppMvvm.Pages.Popups
             
             if (!_AddExpirationDateToDeliveryCode)
                 dcISODate = "";
-            if (ADSCHeck == null || ADSCHeck.DeliveryCode != dcInput)
-                ADSCHeck = new ArticleDeliveryStock()
+            if (SelectedDelivery == null || SelectedDelivery.DeliveryCode != dcInput)
+                SelectedDelivery = new ArticleDeliveryStock()
                 {
                     DeliveryCode = dcInput,
                     Id = 0,
@@ -430,7 +430,7 @@ namespace MobileAppMvvm.Pages.Popups
             else
             {
                 await PopupNavigation.PopAsync();
-                OnOkClicked?.Invoke(this, new Tuple<decimal, ArticleDeliveryStock, bool>(Math.Round(quantity, 3), ADSCHeck, true));
+                OnOkClicked?.Invoke(this, new Tuple<decimal, ArticleDeliveryStock, bool>(Math.Round(quantity, 3), SelectedDelivery, true));
             }
         }
     }

@@ -13,7 +13,7 @@ namespace MobileAppMvvm.Pages.Popups
         private EventHandler<ArticleDeliveryStock> _onOkClicked;
         private EventHandler _onCancelClicked;
         private IEnumerable<ArticleDeliveryStock> _deliveryStock;
-        private ArticleDeliveryStock _aDSCheck;
+        private ArticleDeliveryStock _selectedDelivery;
 
         public EventHandler<ArticleDeliveryStock> OnOkClicked
         {
@@ -50,13 +50,13 @@ namespace MobileAppMvvm.Pages.Popups
             }
         }
         
-        public ArticleDeliveryStock ADSCheck
+        public ArticleDeliveryStock SelectedDelivery
         {
-            get => _aDSCheck;
+            get => _selectedDelivery;
             set
             {
-                if (Equals(_aDSCheck, value)) return;
-                _aDSCheck = value;
+                if (Equals(_selectedDelivery, value)) return;
+                _selectedDelivery = value;
                 OnPropertyChanged();
             }
         }
@@ -106,16 +106,16 @@ namespace MobileAppMvvm.Pages.Popups
 
             // Same rule as the Completed handler: a list pick wins, otherwise the typed text
             // becomes an entry with SubiektID "0".
-            if (ADSCheck == null)
+            if (SelectedDelivery == null)
             {
-                ADSCheck = new ArticleDeliveryStock
+                SelectedDelivery = new ArticleDeliveryStock
                 {
                     DeliveryCode = Location.Text,
                     SubiektID = "0"
                 };
             }
 
-            OnOkClicked?.Invoke(this, ADSCheck);
+            OnOkClicked?.Invoke(this, SelectedDelivery);
         }
 
         private async void CancelButton_OnClicked(object sender, EventArgs e)
@@ -143,34 +143,34 @@ namespace MobileAppMvvm.Pages.Popups
 
             // If nothing was picked from the delivery list, the typed text is wrapped in a new
             // entry with SubiektID "0", so the caller always receives an object and never null.
-            if (ADSCheck == null)
+            if (SelectedDelivery == null)
             {
-                ADSCheck = new ArticleDeliveryStock
+                SelectedDelivery = new ArticleDeliveryStock
                 {
                     DeliveryCode = Location.Text,
                     SubiektID = "0"
                 };
             }
 
-            OnOkClicked?.Invoke(this, ADSCheck);
+            OnOkClicked?.Invoke(this, SelectedDelivery);
         }
 
         private async void DeliveryCodeShow_OnClicked(object sender, EventArgs e)
         {
 
-            var delvieryCodePopup = new DeliveryCodeListPopup(DeliveryStock);
+            var deliveryCodePopup = new DeliveryCodeListPopup(DeliveryStock);
 
             // Whether the list is cancelled or confirmed, focus returns to the entry so the user
             // can keep typing or press Completed.
-            delvieryCodePopup.OnCancelClicked += (se, val) => { Location.Focus(); };
-            delvieryCodePopup.OnOkClicked += async(se, val) =>
+            deliveryCodePopup.OnCancelClicked += (se, val) => { Location.Focus(); };
+            deliveryCodePopup.OnOkClicked += async(se, val) =>
             {
                 try
                 {
                     Location.Text = val.DeliveryCode;
                     // Keeping the picked entry makes OK return it as is, with its own SubiektID,
                     // instead of building one from the text.
-                    ADSCheck = val;
+                    SelectedDelivery = val;
                 }
                 catch(Exception)
                 {
@@ -181,7 +181,7 @@ namespace MobileAppMvvm.Pages.Popups
                 }                
             };
 
-            await PopupNavigation.PushAsync(delvieryCodePopup);
+            await PopupNavigation.PushAsync(deliveryCodePopup);
         }
     }
 }
