@@ -932,7 +932,7 @@ namespace MobileAppMvvm.PageModels
                        IsUpdated = stock.Stock != item.Article.Stock;
                        if (IsUpdated)
                        {
-                           await _orderService.UpdateArticleStockInDocument2(_document.Id, item.Article.Symbol, stock.Stock, System.Threading.CancellationToken.None);
+                           await _orderService.UpdateArticleStockInOrderAndCopy(_document.Id, item.Article.Symbol, stock.Stock, System.Threading.CancellationToken.None);
                        }
                    }
                }

@@ -552,7 +552,7 @@ namespace MobileAppMvvm.PageModels
                         // warehouse stock list.
                         IsUpdated = currentDocArticle.Stock != item.Article.Stock;
                         if (IsUpdated)
-                            await _orderService.UpdateArticleStockInDocument2(item.DocumentId, item.Article.Symbol, currentDocArticle.Stock, System.Threading.CancellationToken.None);
+                            await _orderService.UpdateArticleStockInOrderAndCopy(item.DocumentId, item.Article.Symbol, currentDocArticle.Stock, System.Threading.CancellationToken.None);
                     }        
                 }     
             }

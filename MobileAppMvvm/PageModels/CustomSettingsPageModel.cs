@@ -20,7 +20,7 @@ namespace MobileAppMvvm.PageModels
             get { return settings; }
             set
             {
-                if (object.Equals((object)settings, (object)value))
+                if (object.Equals(settings, value))
                     return;
                 settings = value;
                 this.RaisePropertyChanged("Settings");

@@ -338,9 +338,9 @@ namespace MobileAppMvvm.PageModels
                 foreach (var toolbarItem in CurrentPage.ToolbarItems.Where(x => x.Text == "Zmień magazyny" || x.Text == "Pokaż magazyny").ToList())
                     CurrentPage.ToolbarItems.Remove(toolbarItem);
 
-                var toolbarItem1 = CurrentPage.ToolbarItems.SingleOrDefault(x => x.Text == "Wyślij");
-                if (toolbarItem1 != null)
-                    CurrentPage.ToolbarItems.Remove(toolbarItem1);
+                var sendItem = CurrentPage.ToolbarItems.SingleOrDefault(x => x.Text == "Wyślij");
+                if (sendItem != null)
+                    CurrentPage.ToolbarItems.Remove(sendItem);
             }
 
             IsEmpty = !Items.Any();
@@ -1028,7 +1028,7 @@ namespace MobileAppMvvm.PageModels
                     {
                         IsUpdated = newItem.Stock != item.Article.Stock;
                         if (IsUpdated)
-                            await _documentService.UpdateArticleStockInDocument2(item.Id, newItem.Stock, System.Threading.CancellationToken.None);
+                            await _documentService.UpdateArticleStockInDocumentItem(item.Id, newItem.Stock, System.Threading.CancellationToken.None);
                     }
                 }
             }
@@ -1207,8 +1207,8 @@ namespace MobileAppMvvm.PageModels
                 }
             }
 
-            var popup2 = new ChooseWarehousesPopup(warehouses, document);
-            popup2.OnOkClicked += (se, val) =>
+            var warehousesPopup = new ChooseWarehousesPopup(warehouses, document);
+            warehousesPopup.OnOkClicked += (se, val) =>
             {
                 var (warehouseIn, warehouseOut) = val;
                 // Warehouses are saved only when both are chosen, and the service is called before
@@ -1220,11 +1220,11 @@ namespace MobileAppMvvm.PageModels
                     document.WarehouseOut = warehouseOut;
                 }
             };
-            popup2.OnCancelClicked += (se, val) =>
+            warehousesPopup.OnCancelClicked += (se, val) =>
             {
                 BarcodeInput.Focus();
             };
-            await PopupNavigation.PushAsync(popup2);
+            await PopupNavigation.PushAsync(warehousesPopup);
         }
 
 

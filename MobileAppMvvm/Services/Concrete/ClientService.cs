@@ -201,11 +201,11 @@ namespace MobileAppMvvm.Services.Concrete
 
         private async Task WriteDbStream(Stream stream, FileStream outputStream)
         {
-            int Bytesread = 0;
+            int bytesRead = 0;
             byte[] buffer = new byte[4194304];
-            while ((Bytesread = stream.Read(buffer, 0, buffer.Length)) > 0)
+            while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) > 0)
             {
-                outputStream.Write(buffer, 0, Bytesread);
+                outputStream.Write(buffer, 0, bytesRead);
             }
             outputStream.Flush();
         }

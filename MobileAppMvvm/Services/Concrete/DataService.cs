@@ -18,7 +18,7 @@ namespace MobileAppMvvm.Services.Concrete
             return _appSettings.ShowDetails;
         }
 
-        public bool IsSArticlesListVisible()
+        public bool IsArticlesListVisible()
         {
             _appSettings.Read();
             return _appSettings.ArticlesListVisible;

@@ -245,7 +245,7 @@ namespace MobileAppMvvm.Services.Concrete
             return Task.CompletedTask;
         }
 
-        public Task UpdateArticleStockInDocument2(int docItemId, decimal stock, CancellationToken token)
+        public Task UpdateArticleStockInDocumentItem(int docItemId, decimal stock, CancellationToken token)
         {
             UpdateItem(docItemId, i => i.Article.Stock = stock);
             return Task.CompletedTask;

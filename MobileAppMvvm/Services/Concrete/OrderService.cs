@@ -79,7 +79,7 @@ namespace MobileAppMvvm.Services.Concrete
             => UpdateStock(_ordersContext, _ordersContext.Items, docId, symbol, stock);
 
         /// <summary>The stock of an article on the order's lines and on its local copy.</summary>
-        public async Task UpdateArticleStockInDocument2(string docId, string symbol, decimal stock, CancellationToken token)
+        public async Task UpdateArticleStockInOrderAndCopy(string docId, string symbol, decimal stock, CancellationToken token)
         {
             await UpdateArticleStockInDocument(docId, symbol, stock, token);
             await UpdateStock(_documentsContext, _documentsContext.Items, docId, symbol, stock);

@@ -7,7 +7,7 @@ namespace MobileAppMvvm.Services.Interfaces
     {
         bool IsShowDetailsEnabled();
         bool IsShowVirtualKeyboardEnabled();
-        bool IsSArticlesListVisible();
+        bool IsArticlesListVisible();
         bool IsArticleAddedAtTheTop();
         bool IsSumArticlesToOnePosition();
     }

@@ -30,7 +30,7 @@ namespace MobileAppMvvm.Services.Interfaces
         /// document item id alone.
         /// </summary>
         Task UpdateArticleStockInDocument(string docId, string symbol, decimal stock, CancellationToken token);
-        Task UpdateArticleStockInDocument2(int docItemId,decimal stock, CancellationToken token);
+        Task UpdateArticleStockInDocumentItem(int docItemId,decimal stock, CancellationToken token);
         void ChangeDocumentItemDeliveryCode(int documentItemId, ArticleDeliveryStock deliveryCode);
         Task ChangeDocumentItemLocation(int documentItemId,string location, CancellationToken token);
         Task ChangeDocumentItemDescription(int documentItemId, string description, CancellationToken token);

@@ -13,7 +13,7 @@ namespace MobileAppMvvm.Services.Interfaces
         /// token.
         /// </summary>
         Task UpdateArticleStockInDocument(string docId, string symbol, decimal stock, System.Threading.CancellationToken token);
-        Task UpdateArticleStockInDocument2(string docId, string symbol, decimal stock, System.Threading.CancellationToken token);
+        Task UpdateArticleStockInOrderAndCopy(string docId, string symbol, decimal stock, System.Threading.CancellationToken token);
         Task SendOrder(string orderId, string realizeAs);
         Task RemoveOrder(string orderId);
         Task<string> AddUserLockedDocument(UserLockedDocument userLockedDocument, bool force = false);
