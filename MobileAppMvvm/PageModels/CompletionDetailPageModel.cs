@@ -329,21 +329,21 @@ namespace MobileAppMvvm.PageModels
                     {
                         if (Barcode.StartsWith("P"))
                         {
-                            var x = Barcode.Remove(0, 1);
+                            var barcode = Barcode.Remove(0, 1);
                             char[] delimiterChars = { '_' };
-                            string[] xs = x.Split(delimiterChars);
+                            string[] barcodeParts = barcode.Split(delimiterChars);
 
                             decimal newAmount = 1;
                             // If the quantity part does not parse, in the device's culture or
                             // the invariant one, TryParse leaves newAmount at 0. ShowDetailsPopup
                             // then keeps the current Amount.
-                            if (!decimal.TryParse(xs[0], out newAmount))
-                                decimal.TryParse(xs[0], NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out newAmount);
+                            if (!decimal.TryParse(barcodeParts[0], out newAmount))
+                                decimal.TryParse(barcodeParts[0], NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out newAmount);
 
-                            // If the quantity part is the last segment, xs[1] does not exist and
-                            // the lookup fails. That failure surfaces through the catch below as
+                            // If the quantity part is the last segment, barcodeParts[1] does not exist
+                            // and the lookup fails. That failure surfaces through the catch below as
                             // an error alert with a sound.
-                            var art = await _articleService.GetArticleByBarcode(xs[1]);
+                            var art = await _articleService.GetArticleByBarcode(barcodeParts[1]);
                             await ShowDetailsPopup(art, newAmount);
                             return;
                         }

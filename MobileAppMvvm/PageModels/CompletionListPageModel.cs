@@ -472,7 +472,7 @@ namespace MobileAppMvvm.PageModels
             try {
                 foreach (var docId in SelectedIds) {
                     bool isOrderSent = false;
-                    await Task.Run(async () => isOrderSent = await _orderService.ifOrderSent(docId));
+                    await Task.Run(async () => isOrderSent = await _orderService.IsOrderSent(docId));
                     if (!isOrderSent) {
                         await Task.Run(async () => await _orderService.SendOrder(docId, ""));
                         // Sent documents leave the list only when this setting is on.

@@ -138,7 +138,7 @@ namespace MobileAppMvvm.Services.Concrete
         public Task<string> AddUserLockedDocument(UserLockedDocument userLockedDocument, bool force = false)
             => _clientService.AddUserLockedDocument(userLockedDocument, force);
 
-        public Task<bool> ifOrderSent(string orderId)
+        public Task<bool> IsOrderSent(string orderId)
         {
             lock (_documentsContext)
                 return Task.FromResult(_documentsContext.Documents.AsNoTracking().Any(d => d.Id == orderId && d.IsSent));

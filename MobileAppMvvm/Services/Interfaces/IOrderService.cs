@@ -20,6 +20,6 @@ namespace MobileAppMvvm.Services.Interfaces
         /// <summary>
         /// Answers asynchronously whether the order with this id was sent.
         /// </summary>
-        Task<bool> ifOrderSent(string orderId);
+        Task<bool> IsOrderSent(string orderId);
     }
 }
