@@ -33,12 +33,12 @@ namespace MobileAppMvvm.Tests
             catch (System.InvalidOperationException) { return null; }
         }
 
-        /// <summary>Types the search and waits past the list's one-second throttle for its query.</summary>
+        /// <summary>Types the search and waits until its query has replaced the list (every search sets a new Items).</summary>
         private static void Search(AppDriver app, ArticleListPageModel list, string text, params string[] expected)
         {
+            var before = app.Run(() => list.Items);
             app.Run(() => list.Barcode = text);
-            System.Threading.Thread.Sleep(1500);
-            app.WaitFor(() => !list.IsLoading, "the search done");
+            app.WaitFor(() => !ReferenceEquals(list.Items, before), "the search for " + text);
             app.WaitFor(() => Symbols(list)?.SequenceEqual(expected) == true, "the articles " + string.Join(",", expected) + " for " + text);
         }
 
